@@ -1,0 +1,15 @@
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace Mivoto.Forms.Sparkle
+{
+    public partial class VersionIsUpToDateForm : Form
+    {
+        public VersionIsUpToDateForm()
+        {
+            InitializeComponent();
+            // The application icon replaces the designer image, as in the other update dialogs.
+            _page.Image = Mivoto.Properties.Resources.FormIco.ToBitmap();
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System.Windows.Forms;
+using Mivoto.Entities;
+using Libms2.Model;
+
+namespace Mivoto.Interfaces
+{
+	public interface INotificationWindow
+	{
+		/// <summary>
+		/// Parameters mirror NotifyIcon.ShowBalloonTip.
+		/// </summary>
+		void ShowBalloonTip(int timeout, string tipTitle, string tipText, ToolTipIcon tipIcon);
+	}
+}

@@ -1,0 +1,7 @@
+namespace Mivoto.Interfaces
+{
+    public interface IVersionClient
+    {
+        bool IsUpToDate { get; }
+    }
+}

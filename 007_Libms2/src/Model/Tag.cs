@@ -1,0 +1,8 @@
+namespace Libms2.Model
+{
+    public class Tag
+    {
+        public int id;
+        public string word;
+    }
+}
