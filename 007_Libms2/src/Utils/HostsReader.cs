@@ -15,7 +15,7 @@ namespace Libms2.Utils
             new Serializer().Serialize(s, new
             {
                 aliasnames = ((System.Collections.IDictionary)o)["aliasnames"],
-                hosts = ((System.Collections.IDictionary)o).OfType<object>().Cast<System.Collections.Generic.KeyValuePair<object, object>>().Where(entry => (entry.Key?.ToString() ?? "") != "aliasnames").ToDictionary(entry => entry.Key?.ToString() ?? "", entry => entry.Value),
+                hostEnvs = ((System.Collections.IDictionary)o).OfType<object>().Cast<System.Collections.Generic.KeyValuePair<object, object>>().Where(entry => (entry.Key?.ToString() ?? "") != "aliasnames").ToDictionary(entry => entry.Key?.ToString() ?? "", entry => entry.Value),
             });
             
             return new Deserializer().Deserialize<HostsModel>(new System.IO.StringReader(s.ToString()));
