@@ -7,9 +7,11 @@
  * only through ops (createFolder for a folder; openWritableFile, writeFileData, closeFile for a
  * file), then its time is handed to setTimestamp. Buffers and paths come from ops->allocate.
  * Returns 0, or a code that Resources/TarErrorMessages names. */
+#define _GNU_SOURCE
 #include <archive.h>
 #include <archive_entry.h>
 #include <errno.h>
+#include <locale.h>
 #include <stdint.h>
 #include <string.h>
 
@@ -26,7 +28,7 @@ typedef struct {
 } OperationSet;
 
 enum {
-	E_UNKNOWN = 1, E_NOT_UTF8 = 2, E_BAD_HEADER = 5, E_BAD_TYPE = 7, E_HARD = 8,
+	E_NOT_UTF8 = 2, E_BAD_HEADER = 5, E_BAD_TYPE = 7, E_HARD = 8,
 	E_CHECKSUM = 9, E_ARGUMENT = 10, E_FILE = 16, E_MEMORY = 32
 };
 #define BUFFER_SIZE 65536
@@ -70,8 +72,7 @@ static int writeEntry(struct archive* a, OperationSet* ops, const char* path, vo
 	return code;
 }
 
-int extractTar(const char* tar, const char* outDir, OperationSet* ops) {
-	if (!tar || !outDir || !ops) return E_ARGUMENT;
+static int extract(const char* tar, const char* outDir, OperationSet* ops) {
 	Reader reader = { ops, NULL, ops->allocate(BUFFER_SIZE) };
 	void* data = ops->allocate(BUFFER_SIZE);
 	struct archive* a = archive_read_new();
@@ -109,5 +110,19 @@ done:
 	if (reader.file) ops->closeFile(reader.file);
 	if (data) ops->release(data);
 	if (reader.buffer) ops->release(reader.buffer);
+	return code;
+}
+
+int extractTar(const char* tar, const char* outDir, OperationSet* ops) {
+	if (!tar || !outDir || !ops) return E_ARGUMENT;
+	/* Entry names are read as UTF-8 whatever the program's locale; one that is not UTF-8 has no
+	 * UTF-8 name and fails with E_NOT_UTF8. */
+	locale_t utf8 = newlocale(LC_CTYPE_MASK, "C.UTF-8", (locale_t)0);
+	locale_t previous = utf8 ? uselocale(utf8) : (locale_t)0;
+	int code = extract(tar, outDir, ops);
+	if (utf8) {
+		uselocale(previous);
+		freelocale(utf8);
+	}
 	return code;
 }
