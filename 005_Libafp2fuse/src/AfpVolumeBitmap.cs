@@ -59,7 +59,23 @@ namespace Libafp2fuse
         LaunchLimit = 0x1000,
         UnicodeName = 0x2000,
         ExtResourceForkLength = 0x4000,
-        UNIXPrivileges = 0x8000
+        UNIXPrivileges = 0x8000,
+        // The same bits under the names that FPSetFileParms and FPSetForkParms use.
+        ParentDirIDBit = ParentDirectoryID,
+        CreateDateBit = CreationDate,
+        ModDateBit = ModificationDate,
+        BackupDateBit = BackupDate,
+        FinderInfoBit = FinderInfo,
+        LongNameBit = LongName,
+        ShortNameBit = ShortName,
+        NodeIDBit = NodeID,
+        DataForkLenBit = DataForkLength,
+        RsrcForkLenBit = ResourceForkLength,
+        ExtDataForkLenBit = ExtDataForkLength,
+        LaunchLimitBit = LaunchLimit,
+        UTF8NameBit = UnicodeName,
+        ExtRsrcForkLenBit = ExtResourceForkLength,
+        UnixPrivsBit = UNIXPrivileges
     }
 
     /// <summary>
@@ -84,6 +100,51 @@ namespace Libafp2fuse
         GroupID = 0x0800,
         AccessRights = 0x1000,
         UnicodeName = 0x2000,
-        UNIXPrivileges = 0x8000
+        UNIXPrivileges = 0x8000,
+        // The same bits under the names that FPSetFileParms uses.
+        OffspringCountBit = OffspringCount,
+        OwnerIDBit = OwnerID,
+        GroupIDBit = GroupID,
+        AccessRightsBit = AccessRights,
+        UTF8NameBit = UnicodeName,
+        UnixPrivsBit = UNIXPrivileges
+    }
+
+    /// <summary>
+    /// The bits that files and directories share, under the names FPSetFileParms and
+    /// FPSetForkParms use; the values are those of AfpFileBitmap.
+    /// </summary>
+    public enum AfpBitmap : ushort
+    {
+        AttributesBit = (ushort)AfpFileBitmap.Attributes,
+        ParentDirIDBit = (ushort)AfpFileBitmap.ParentDirectoryID,
+        CreateDateBit = (ushort)AfpFileBitmap.CreationDate,
+        ModDateBit = (ushort)AfpFileBitmap.ModificationDate,
+        BackupDateBit = (ushort)AfpFileBitmap.BackupDate,
+        FinderInfoBit = (ushort)AfpFileBitmap.FinderInfo,
+        LongNameBit = (ushort)AfpFileBitmap.LongName,
+        ShortNameBit = (ushort)AfpFileBitmap.ShortName,
+        NodeIDBit = (ushort)AfpFileBitmap.NodeID
+    }
+
+    /// <summary>
+    /// The volume bitmap under the names VolumeParameters reads; the values are those of
+    /// AfpVolumeBitmap.
+    /// </summary>
+    [Flags]
+    public enum AfpVolBitmap
+    {
+        Attributes = (int)AfpVolumeBitmap.kFPVolAttributeBit,
+        Signature = (int)AfpVolumeBitmap.kFPVolSignatureBit,
+        CreateDate = (int)AfpVolumeBitmap.kFPVolCreateDateBit,
+        ModifiedDate = (int)AfpVolumeBitmap.kFPVolModDateBit,
+        BackupDate = (int)AfpVolumeBitmap.kFPVolBackupDateBit,
+        VolumeID = (int)AfpVolumeBitmap.kFPVolIDBit,
+        BytesFree = (int)AfpVolumeBitmap.kFPVolBytesFreeBit,
+        BytesTotal = (int)AfpVolumeBitmap.kFPVolBytesTotalBit,
+        Name = (int)AfpVolumeBitmap.kFPVolNameBit,
+        ExtBytesFree = (int)AfpVolumeBitmap.kFPVolExtBytesFreeBit,
+        ExtBytesTotal = (int)AfpVolumeBitmap.kFPVolExtBytesTotalBit,
+        BlockSize = (int)AfpVolumeBitmap.kFPVolBlockSizeBit
     }
 }

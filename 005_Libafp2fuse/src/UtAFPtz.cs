@@ -2,7 +2,7 @@ using System;
 
 namespace Libafp2fuse
 {
-    public class UtAFPtz
+    public static class UtAFPtz
     {
         /// <summary>
         /// A default DateTime maps to 0. Seconds are counted from 2000-01-01 UTC. Dates before that
@@ -23,7 +23,7 @@ namespace Libafp2fuse
         /// This is the inverse of ToMac; for example, a value of 86400 with a zero offset gives
         /// 2000-01-02.
         /// </summary>
-        public static DateTime? ToWin(TimeSpan tz, uint? v)
+        public static DateTime? ToWin(this TimeSpan tz, uint? v)
         {
             if (v == null)
                 return null;
