@@ -1,0 +1,45 @@
+// MivotoServer: stand-in for the file-sharing service, which cannot be had here. One program on
+// 127.0.0.1 over one data folder: every top folder whose name does not start with "." is a project
+// (an AFP volume), and server.json at the top holds the service's data (ServerData.cs).
+//
+//     MivotoServer.exe <dataDir> [--afp <port>]
+//
+// What it serves, on the real files of the data folder:
+//   --afp  AFP 3.1-3.4 over DSI/TCP (AfpServer.cs). DSI: GetStatus, OpenSession, CloseSession,
+//          Tickle, Command, Write. Logins (against the users of server.json): DHX2, DHCAST128.
+//          AFP: FPLogin, FPLoginCont, FPLogout, FPGetSessionToken, FPDisconnectOldSession,
+//          FPGetSrvrParms, FPOpenVol, FPGetVolParms, FPOpenDir, FPCloseDir, FPEnumerateExt2,
+//          FPGetFileDirParms, FPSetFileParms, FPCreateFile, FPCreateDir, FPDelete, FPRename,
+//          FPMoveAndRename, FPOpenFork, FPCloseFork, FPReadExt, FPWriteExt, FPSetForkParms,
+//          FPByteRangeLockExt.
+using System;
+using System.Threading;
+
+namespace MivotoServer
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            int afpPort = -1;
+            for (int i = 1; i + 1 < args.Length; i += 2)
+            {
+                if (args[i] == "--afp" && int.TryParse(args[i + 1], out var p)) afpPort = p;
+                else return Usage();
+            }
+            if (args.Length == 0 || args.Length % 2 == 0 || afpPort < 0) return Usage();
+
+            var afp = new AfpServer(args[0], afpPort);
+            afp.Start();
+            Console.WriteLine("AFP: listening on 127.0.0.1:{0}, serving {1}", afp.Port, args[0]);
+            Thread.Sleep(Timeout.Infinite);
+            return 0;
+        }
+
+        private static int Usage()
+        {
+            Console.Error.WriteLine("usage: MivotoServer.exe <dataDir> [--afp <port>]");
+            return 1;
+        }
+    }
+}
