@@ -302,10 +302,12 @@ namespace MivotoServer
                     w.Clear();
                     return e.Code;
                 }
-                catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is EndOfStreamException)
+                catch (Exception e)
                 {
+                    // A short request or a bad name is the client's error; the file system's refusal
+                    // is access denied; anything else fails this request only.
                     w.Clear();
-                    return e is UnauthorizedAccessException ? AccessDenied : e is EndOfStreamException ? ParamErr : MiscErr;
+                    return e is UnauthorizedAccessException ? AccessDenied : e is EndOfStreamException || e is ArgumentException ? ParamErr : MiscErr;
                 }
             }
         }
