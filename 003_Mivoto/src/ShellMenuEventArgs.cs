@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 
@@ -22,6 +23,13 @@ namespace Mivoto
             MivotoShlExt.MivotoFeatureVerbs.StormUpload,
             MivotoShlExt.MivotoFeatureVerbs.ResumeUpload,
         };
+
+        public ShellMenuEventArgs(IEnumerable<string> files, string what)
+        {
+            What = what;
+            // Snapshots the sequence once; a null files argument throws ArgumentNullException.
+            Files = files.ToArray();
+        }
 
         public ShellMenuEventArgs(string row)
         {

@@ -1,5 +1,3 @@
-using Mivoto.resources;
-
 namespace Mivoto.Exceptions
 {
     /// <summary>

@@ -1,4 +1,3 @@
-using Mivoto.resources;
 using System;
 
 namespace Mivoto.Exceptions

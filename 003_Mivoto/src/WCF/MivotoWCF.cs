@@ -142,7 +142,7 @@ namespace Mivoto.WCF
         /// </summary>
         public void ExecuteShellAction(string method, IEnumerable<string> fileList)
         {
-            this.runOnUIThread.Run(() => mivotoClient.InvokeShellMenu(new Mivoto.EventArgClasses.ShellMenuEventArgs(fileList, method)));
+            this.runOnUIThread.Run(() => mivotoClient.InvokeShellMenu(new Mivoto.ShellMenuEventArgs(fileList, method)));
         }
     }
 

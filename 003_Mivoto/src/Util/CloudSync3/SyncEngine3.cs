@@ -16,7 +16,6 @@ using Mivoto.Interfaces;
 using Mivoto.Interfaces.Resume2;
 using Mivoto.Interfaces.Resume2.DL;
 using Mivoto.Repositories;
-using Mivoto.Resources;
 using Mivoto.Usecases;
 using Mivoto.Usecases.CloudSync;
 using Mivoto.Util.CloudSync;
