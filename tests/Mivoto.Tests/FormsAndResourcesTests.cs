@@ -24,6 +24,8 @@ namespace Mivoto.Tests
             () => new ConfirmToUseMivotoSyncForm(),
             () => new NoDirectFileBinForm(),
             () => new SuggestPlanUpgradeForm(),
+            () => new Util.Resume2.FolderForm(new Util.Resume2.FolderForm.Param { upFiles = new[] { new Util.Resume2.UpFile { FilePath = "a.txt", FileSize = 3 } } }, new Util.FileThumbnailOf()),
+            () => new Util.Resume2.DL.DownFolderForm(new Util.Resume2.DL.DownFolderForm.Param { upFiles = new[] { new Util.Resume2.DL.DownFile { DownloadTo = "a.txt", FileSize = 3 } } }, new Util.FileThumbnailOf()),
         };
 
         static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(k => new[] { k }.Concat(All(k)));

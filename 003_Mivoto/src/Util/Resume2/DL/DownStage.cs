@@ -1,9 +1,3 @@
-using Libms2.MivotoAPI;
-using Libms2.Models;
-using LibSync;
-using System.Net.Http;
-
-
 namespace Mivoto.Util.Resume2.DL
 {
     public enum DownStage
