@@ -69,7 +69,7 @@ namespace Mivoto.Storm
 
 			{
 				var list = downloadJobManager.List;
-				components.Add(new DisposableComponentWrapper(Observable.FromEventPattern<NotifyCollectionChangedEventArgs>(h => list.CollectionChanged += h, h => list.CollectionChanged -= h).Subscribe(next =>
+				components.Add(new DisposableComponentWrapper(Observable.FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>(h => list.CollectionChanged += h, h => list.CollectionChanged -= h).Subscribe(next =>
 				{
 					var args = next.EventArgs;
 					this.ReflectList(args, list, dlTable, NewControl, Attach, Detach);
@@ -369,7 +369,7 @@ namespace Mivoto.Storm
 							// zero. For example, 10,485,760 bytes in 4 s gives 2.5 MiB/sec.
 							var speedMiBSec = tx.BytesTotal / Math.Max(1, timer.ElapsedMilliseconds / 1000.0) / 1024.0 / 1024;
 							var status = t.IsFaulted ? "失敗" : "完了";
-							measureDownloadTime.Info($"ファイル \"{tx.DisplayName}\" の {nameof(NetworkExtension.ResumeDownload)} タスク単体 {status}: {tx.BytesTotal} バイト / {timer.ElapsedMilliseconds / 1000} 秒 … {speedMiBSec} MiB/sec");
+							measureDownloadTime.Info($"ファイル \"{tx.DisplayName}\" の ResumeDownload タスク単体 {status}: {tx.BytesTotal} バイト / {timer.ElapsedMilliseconds / 1000} 秒 … {speedMiBSec} MiB/sec");
 						}
 					});
 				}

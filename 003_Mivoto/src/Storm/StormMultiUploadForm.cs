@@ -78,7 +78,7 @@ namespace Mivoto.Storm
 				// The subscription is kept in components, so disposing the form unsubscribes from
 				// the list.
 				this.components.Add(new DisposableComponentWrapper(
-					Observable.FromEventPattern<EventHandler<NotifyCollectionChangedEventArgs>, NotifyCollectionChangedEventArgs>(
+					Observable.FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>(
 						h => ((INotifyCollectionChanged)list).CollectionChanged += h,
 						h => ((INotifyCollectionChanged)list).CollectionChanged -= h)
 					.Subscribe(next =>

@@ -3,7 +3,6 @@ using com.syvidor.mivoto.LibMisc;
 using Mivoto.Interfaces;
 using Mivoto.Interfaces.Resume;
 using Mivoto.Properties;
-using Mivoto.Util.Resume.StateMachines;
 using Libms2.Model;
 using NLog;
 using Stateless;
@@ -13,9 +12,6 @@ using System.Drawing;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading;
-using Mivoto.Util.CodeGenerator;
-using Mivoto.Util.Resume.StateMachines.JobLister;
-using Mivoto.Util.Resume.StateMachines.JobDownloader;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Bson;
 using UIParts;
@@ -135,7 +131,7 @@ namespace Mivoto.Util.Resume {
 
 		public void ReportSuccess() {
 			_balloon.Value.ShowBalloonTip(10000, System.Windows.Forms.Application.ProductName, strings.StormNotifyDownloadCompleted.RubyFormatter(new {
-				FileName = FileTitle
+				fileName = FileTitle
 			}), System.Windows.Forms.ToolTipIcon.Info);
 			CurrentMode = StormUploadStatusControl.Mode.Completed;
 		}
@@ -166,7 +162,7 @@ namespace Mivoto.Util.Resume {
 		public void ReportResumeFailed() {
 			_logger.Warn(strings.StormNotifyDownloadResumeFailed);
 			_balloon.Value.ShowBalloonTip(10000, System.Windows.Forms.Application.ProductName, strings.StormNotifyDownloadResumeFailed.RubyFormatter(new {
-				FileName = FileTitle
+				fileName = FileTitle
 			}), System.Windows.Forms.ToolTipIcon.Error);
 			CurrentMode = StormUploadStatusControl.Mode.Failed;
 		}

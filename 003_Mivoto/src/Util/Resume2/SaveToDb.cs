@@ -5,7 +5,9 @@ namespace Mivoto.Util.Resume2
 {
     /// <summary>
     /// Stores resume state for uploads and downloads. Each call inserts the document or replaces
-    /// the one with the same id in the collection for that type.
+    /// the one with the same id in the collection for that type. A ground, root or file refers to
+    /// the documents one level down by id, so each level is saved on its own and a load finds the
+    /// latest of each.
     /// </summary>
     public class SaveToDb : Uploader.ISave, Downloader.ISave
     {
@@ -60,6 +62,31 @@ namespace Mivoto.Util.Resume2
         {
             var x = db.GetCollection<DownFile>();
             x.Upsert(downFile);
+        }
+
+        /// <summary>
+        /// The saved upload queue with its roots, files and parts as last saved; an empty queue
+        /// when none was saved.
+        /// </summary>
+        public UpGround LoadUpGround()
+        {
+            return db.GetCollection<UpGround>()
+                .Include(BsonExpression.Create("$.Roots[*]"))
+                .Include(BsonExpression.Create("$.Roots[*].Files[*]"))
+                .Include(BsonExpression.Create("$.Roots[*].Files[*].Parts[*]"))
+                .FindById(new UpGround().Id) ?? new UpGround();
+        }
+
+        /// <summary>
+        /// The saved download queue with its roots and files as last saved; an empty queue when
+        /// none was saved.
+        /// </summary>
+        public DownGround LoadDownGround()
+        {
+            return db.GetCollection<DownGround>()
+                .Include(BsonExpression.Create("$.Roots[*]"))
+                .Include(BsonExpression.Create("$.Roots[*].Files[*]"))
+                .FindById(new DownGround().Id) ?? new DownGround();
         }
     }
 }

@@ -35,7 +35,7 @@ namespace Mivoto.Util.Resume2
         }
 
         private readonly MivotoClient mivotoClient;
-        private readonly OnBeforeUnload.OnBeforeUnload onBeforeDisconnect;
+        private readonly OnBeforeUnload onBeforeDisconnect;
         private readonly FileThumbnailOf fileThumbnailOf;
         private UpGround upGround;
         private readonly IUploader2 uploader;
@@ -65,7 +65,7 @@ namespace Mivoto.Util.Resume2
         private ToolStripMenuItem prioitizeMe;
         private AdapterListBox adapterList;
 
-        public UploaderForm(MivotoClient mivotoClient, FileThumbnailOf fileThumbnailOf, [KeyFilter("onBeforeDisconnect")] OnBeforeUnload.OnBeforeUnload onBeforeDisconnect, BehaviorSubject<UpGround> upGroundPusher, IUploader2 uploader, TaskObserver taskObserver, Func<FolderForm.Param, FolderForm> folderFormProvider, Uploader.ISave saveDb)
+        public UploaderForm(MivotoClient mivotoClient, FileThumbnailOf fileThumbnailOf, [KeyFilter("onBeforeDisconnect")] OnBeforeUnload onBeforeDisconnect, BehaviorSubject<UpGround> upGroundPusher, IUploader2 uploader, TaskObserver taskObserver, Func<FolderForm.Param, FolderForm> folderFormProvider, Uploader.ISave saveDb)
         {
             this.InitializeComponent();
             this.Icon = Properties.Resources.FormIco;
