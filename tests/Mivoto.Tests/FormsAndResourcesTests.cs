@@ -1,12 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Resources;
 using System.Windows.Forms;
 using Mivoto.Forms;
+using Mivoto.Forms.Sparkle;
 using Mivoto.Models;
+using Mivoto.Usecases;
+using NetSparkleUpdater;
 using Xunit;
 using YamlDotNet.Serialization;
 
@@ -15,6 +19,7 @@ namespace Mivoto.Tests
     /// <summary>
     /// Every form of 003 in the build opens with its resources, and every resource the code reads is there.
     /// </summary>
+    [Collection("Settings")]
     public class FormsAndResourcesTests
     {
         /// <summary>The forms in the build, made with the arguments the program gives them.</summary>
@@ -24,7 +29,17 @@ namespace Mivoto.Tests
             () => new ConfirmToUseMivotoSyncForm(),
             () => new NoDirectFileBinForm(),
             () => new SuggestPlanUpgradeForm(),
+            () => { Directory.CreateDirectory(Properties.Settings.Default.LogDirPath); return new LogCollectorForm(); },
+            () => new CheckingForUpdateForm(new AcceptOnceUsecase()),
+            () => new DownloadingUpdateForm(RunOnItsThread, new AcceptOnceUsecase()),
+            () => new NewVersionIsAvailableForm(new[] { new AppCastItem { Version = "1.1.0", AppVersionInstalled = "1.0.0.0" } },
+                RunOnItsThread, new AcceptOnceUsecase()),
+            () => new UpdateErrorForm(),
+            () => new VersionIsSkippedByUserRequestForm(),
+            () => new VersionIsUpToDateForm(),
         };
+
+        static readonly RunOnItsThreadUsecase RunOnItsThread = form => action => form.Invoke(action);
 
         static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(k => new[] { k }.Concat(All(k)));
 

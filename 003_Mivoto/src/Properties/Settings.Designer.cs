@@ -29,6 +29,9 @@ namespace Mivoto.Properties {
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("Logs")]
         public string LogDirPath => (string)this["LogDirPath"];
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:8080/appcast.xml")]
+        public string AppcastUrl => (string)this["AppcastUrl"];
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("False")]
         public bool RecordLog { get => (bool)this["RecordLog"]; set => this["RecordLog"] = value; }
