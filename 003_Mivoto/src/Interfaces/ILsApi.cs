@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Mivoto.Entities;
 using Libms2.Model;
 using System.Threading.Tasks;
 

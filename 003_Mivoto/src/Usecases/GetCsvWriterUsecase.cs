@@ -1,4 +1,5 @@
 using Mivoto.Util;
+using TableWriteHelper = Mivoto.Util.TableWriteHelper;
 using System;
 using System.IO;
 
