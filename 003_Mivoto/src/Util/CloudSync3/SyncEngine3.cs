@@ -1259,7 +1259,7 @@ namespace Mivoto.Util.CloudSync3
                     }, fileConstraint: ConvertRoleToFileConstraint(node.my_role), role: new RoleWrapper(node.my_role))
                     ));
 
-                rootFolderItems.ForEach(node =>
+                Array.ForEach(rootFolderItems, node =>
                     {
                         idToPermissions[node.id] = node.my_permissions;
                     }
