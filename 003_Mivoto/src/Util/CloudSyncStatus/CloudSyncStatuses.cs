@@ -82,11 +82,11 @@ namespace Mivoto.Util.CloudSyncStatus
     }
 
     /// <summary>
-    /// A file is being uploaded: Percent of it (0 to 100), FilePath the name shown.
+    /// A file is being sent or fetched: Percent of it (0 to 100), FilePath the name shown.
     /// </summary>
-    public class UploadInProgress : ISecondaryCloudSyncStatus
+    public abstract class TransferInProgress : ISecondaryCloudSyncStatus
     {
-        public UploadInProgress(int percent, string filePath, bool indeterminate)
+        protected TransferInProgress(int percent, string filePath, bool indeterminate)
         {
             Percent = percent;
             FilePath = filePath;
@@ -98,20 +98,17 @@ namespace Mivoto.Util.CloudSyncStatus
         public bool Indeterminate { get; }
     }
 
-    /// <summary>
-    /// A file is being downloaded: Percent of it (0 to 100), FilePath the name shown.
-    /// </summary>
-    public class DownloadInProgress : ISecondaryCloudSyncStatus
+    public class UploadInProgress : TransferInProgress
     {
-        public DownloadInProgress(int percent, string filePath, bool indeterminate)
+        public UploadInProgress(int percent, string filePath, bool indeterminate) : base(percent, filePath, indeterminate)
         {
-            Percent = percent;
-            FilePath = filePath;
-            Indeterminate = indeterminate;
         }
+    }
 
-        public int Percent { get; }
-        public string FilePath { get; }
-        public bool Indeterminate { get; }
+    public class DownloadInProgress : TransferInProgress
+    {
+        public DownloadInProgress(int percent, string filePath, bool indeterminate) : base(percent, filePath, indeterminate)
+        {
+        }
     }
 }
