@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using Mivoto.Entities;
 using Libms2.Model;
 
 namespace Mivoto.Interfaces
