@@ -73,10 +73,10 @@ namespace Mivoto.Modules
             builder.RegisterType<CloudEngine1>().SingleInstance();
             // The primary status starts as "in progress" so subscribers get a value at once
             // instead of waiting for the first sync report.
-            builder.Register((resolver) => new BehaviorSubject<CloudSyncStatus.IPrimaryCloudSyncStatus>(new CloudSyncStatus.InProgress(0, null, true))).SingleInstance();
+            builder.Register((resolver) => new BehaviorSubject<Util.CloudSyncStatus.IPrimaryCloudSyncStatus>(new Util.CloudSyncStatus.InProgress(0, null, true))).SingleInstance();
             // The secondary status starts as null; subscribers have to tolerate a null first
             // value.
-            builder.Register((resolver) => new BehaviorSubject<CloudSyncStatus.ISecondaryCloudSyncStatus>(null)).SingleInstance();
+            builder.Register((resolver) => new BehaviorSubject<Util.CloudSyncStatus.ISecondaryCloudSyncStatus>(null)).SingleInstance();
             builder.RegisterType<Subject<Util.CloudSync.SynchronizeLog>>().SingleInstance().As<ISubject<Util.CloudSync.SynchronizeLog>>().As<IObservable<Util.CloudSync.SynchronizeLog>>();
             // Returns a factory rather than the database, so the LiteDB file is opened only on the
             // first call and then shared through the Lazy.
