@@ -2,8 +2,6 @@ using Libms2.Enums;
 using Mivoto.EventArgClasses;
 using Mivoto.Usecases;
 using Mivoto.Util;
-using Mivoto.Util.Adapters.UI;
-using Mivoto.Util.State;
 
 namespace Mivoto
 {
