@@ -1,23 +1,18 @@
 using System;
 using System.Drawing;
-using System.IO;
-using Mivoto.Properties;
 
 namespace Mivoto.Util
 {
     /// <summary>
-    /// The icon shown for a local path in the transfer lists: the folder icon for a folder, the file
-    /// icon for anything else (a path that does not exist yet included), at the asked size.
+    /// The icon shown for a local path in the transfer lists: the shell's icon of the path
+    /// (UtSHIL), at the asked size.
     /// </summary>
     public class FileThumbnailOf
     {
         public Bitmap ResolveAsImageSync(string path, int size)
         {
-            var isFolder = path != null && Directory.Exists(path);
-            var image = size > 16
-                ? (isFolder ? Resources.folder_large : Resources.file_large)
-                : (isFolder ? Resources.folder_small : Resources.file_small);
-            return new Bitmap(image, size, size);
+            using (var icon = UtSHIL.GetImage(path, size > 32 ? UtSHIL.SHIL.ExtraLarge : UtSHIL.SHIL.Large))
+                return new Bitmap(icon, size, size);
         }
 
         /// <summary>
