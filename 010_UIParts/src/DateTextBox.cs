@@ -1,0 +1,50 @@
+using System;
+using System.Windows.Forms;
+
+namespace UIParts
+{
+    /// <summary>
+    /// A text box holding one date as yyyy-MM-dd, picked from a calendar that drops down on a
+    /// click, F4 or Alt+Down; Delete or Backspace empties it. Set ReadOnly so that only the
+    /// calendar writes it.
+    /// </summary>
+    public class DateTextBox : TextBox
+    {
+        protected override void OnClick(EventArgs e)
+        {
+            base.OnClick(e);
+            ShowCalendar();
+        }
+
+        protected override void OnKeyDown(KeyEventArgs e)
+        {
+            base.OnKeyDown(e);
+            if (e.KeyCode == Keys.Delete || e.KeyCode == Keys.Back)
+            {
+                Text = "";
+                e.Handled = e.SuppressKeyPress = true;
+            }
+            else if (e.KeyCode == Keys.F4 || (e.Alt && e.KeyCode == Keys.Down))
+            {
+                ShowCalendar();
+                e.Handled = true;
+            }
+        }
+
+        private void ShowCalendar()
+        {
+            var calendar = new MonthCalendar { MaxSelectionCount = 1 };
+            if (DateTime.TryParse(Text, out var date))
+                calendar.SetDate(date);
+            var dropDown = new ToolStripDropDown { Padding = Padding.Empty };
+            dropDown.Items.Add(new ToolStripControlHost(calendar) { Margin = Padding.Empty, Padding = Padding.Empty });
+            calendar.DateSelected += (sender, e) =>
+            {
+                Text = e.Start.ToString("yyyy-MM-dd");
+                dropDown.Close();
+            };
+            dropDown.Closed += (sender, e) => BeginInvoke(new Action(dropDown.Dispose));
+            dropDown.Show(this, 0, Height);
+        }
+    }
+}
