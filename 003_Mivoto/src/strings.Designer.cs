@@ -104,6 +104,8 @@ namespace Mivoto {
         internal static string item_mail_language_title => ResourceManager.GetString("item_mail_language_title", Culture);
         internal static string menu_edit_delete => ResourceManager.GetString("menu_edit_delete", Culture);
         internal static string share_link_window_button_create_title => ResourceManager.GetString("share_link_window_button_create_title", Culture);
+        internal static string share_link_result_password => ResourceManager.GetString("share_link_result_password", Culture);
+        internal static string share_link_result_title => ResourceManager.GetString("share_link_result_title", Culture);
         internal static string share_link_window_button_update_title => ResourceManager.GetString("share_link_window_button_update_title", Culture);
     }
 }

@@ -21,6 +21,7 @@ namespace Mivoto.Tests
         static IEnumerable<Func<Form>> NewForms() => new Func<Form>[]
         {
             () => new BetaFeatureOptinForm(),
+            () => new FileLinkResultForm { Result = new Libms2.Model.ItemMail { destinations = new[] { new Libms2.Model.Destination { identifier = "URL 1", access_key = "k1" } } }, Password = "p" },
             () => new ConfirmToUseMivotoSyncForm(),
             () => new NoDirectFileBinForm(),
             () => new SuggestPlanUpgradeForm(),
