@@ -1,6 +1,6 @@
 using Libafp2fuse;
 using Libms2.Model;
-using Libms2.Model.EventEntries;
+using Item = Libms2.Model.EventEntries.Item;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;

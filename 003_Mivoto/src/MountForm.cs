@@ -33,7 +33,9 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Windows.Shell;
 using UIParts;
-using UPW = UIParts.UIPartsWinforms;
+// Libms2 has older UserEntry and GroupEntry classes of its own; the form means the models'.
+using UserEntry = Libms2.Model.UserEntry;
+using GroupEntry = Libms2.Model.GroupEntry;
 
 namespace Mivoto {
     public class MountForm : Form {

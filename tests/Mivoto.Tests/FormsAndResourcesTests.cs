@@ -20,10 +20,12 @@ namespace Mivoto.Tests
         /// <summary>The forms in the build, made with the arguments the program gives them.</summary>
         static IEnumerable<Func<Form>> NewForms() => new Func<Form>[]
         {
+            () => new AboutForm(),
             () => new BetaFeatureOptinForm(),
             () => new ConfirmToUseMivotoSyncForm(),
             () => new NoDirectFileBinForm(),
             () => new SuggestPlanUpgradeForm(),
+            () => new MountWayForm(),
             () => new Util.Resume2.FolderForm(new Util.Resume2.FolderForm.Param { upFiles = new[] { new Util.Resume2.UpFile { FilePath = "a.txt", FileSize = 3 } } }, new Util.FileThumbnailOf()),
             () => new Util.Resume2.DL.DownFolderForm(new Util.Resume2.DL.DownFolderForm.Param { upFiles = new[] { new Util.Resume2.DL.DownFile { DownloadTo = "a.txt", FileSize = 3 } } }, new Util.FileThumbnailOf()),
         };
