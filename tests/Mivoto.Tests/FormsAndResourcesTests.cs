@@ -25,11 +25,13 @@ namespace Mivoto.Tests
         /// <summary>The forms in the build, made with the arguments the program gives them.</summary>
         static IEnumerable<Func<Form>> NewForms() => new Func<Form>[]
         {
+            () => new AboutForm(),
             () => new BetaFeatureOptinForm(),
             () => new FileLinkResultForm { Result = new Libms2.Model.ItemMail { destinations = new[] { new Libms2.Model.Destination { identifier = "URL 1", access_key = "k1" } } }, Password = "p" },
             () => new ConfirmToUseMivotoSyncForm(),
             () => new NoDirectFileBinForm(),
             () => new SuggestPlanUpgradeForm(),
+            () => new MountWayForm(),
             () => new Util.Resume2.FolderForm(new Util.Resume2.FolderForm.Param { upFiles = new[] { new Util.Resume2.UpFile { FilePath = "a.txt", FileSize = 3 } } }, new Util.FileThumbnailOf()),
             () => new Util.Resume2.DL.DownFolderForm(new Util.Resume2.DL.DownFolderForm.Param { upFiles = new[] { new Util.Resume2.DL.DownFile { DownloadTo = "a.txt", FileSize = 3 } } }, new Util.FileThumbnailOf()),
             () => { Directory.CreateDirectory(Properties.Settings.Default.LogDirPath); return new LogCollectorForm(); },
