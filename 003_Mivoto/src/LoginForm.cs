@@ -14,10 +14,11 @@ using Mivoto.Util;
 using Libms2.Exceptions;
 using Libms2.Model;
 using Libms2.Models;
-using Libms2.Utils.DigestRegistry;
+using static Libms2.Utils.DigestRegistry;
 using Newtonsoft.Json;
 using NLog;
 using Sharpbrake.Client;
+using IContainer = System.ComponentModel.IContainer;
 
 namespace Mivoto
 {

@@ -2,7 +2,7 @@
 // 127.0.0.1 over one data folder: every top folder whose name does not start with "." is a project
 // (an AFP volume), and server.json at the top holds the service's data (ServerData.cs).
 //
-//     MivotoServer.exe <dataDir> [--afp <port>]
+//     MivotoServer.exe <dataDir> [--afp <port>] [--http <port>]
 //
 // What it serves, on the real files of the data folder:
 //   --afp  AFP 3.1-3.4 over DSI/TCP (AfpServer.cs). DSI: GetStatus, OpenSession, CloseSession,
@@ -12,6 +12,14 @@
 //          FPGetFileDirParms, FPSetFileParms, FPCreateFile, FPCreateDir, FPDelete, FPRename,
 //          FPMoveAndRename, FPOpenFork, FPCloseFork, FPReadExt, FPWriteExt, FPSetForkParms,
 //          FPByteRangeLockExt.
+//   --http the web API (WebApi.cs: JSON, Bearer tokens; the user, team and token lifetime come from
+//          server.json; tokens, one-time codes and devices are kept in memory and under .mivoto/):
+//          POST /oauth/token                 password grant (onetime_token, enterprise_account) and
+//                                            refresh grant; 400 {error, error_description}
+//          GET  /users/me                    the signed-in user, with enterprises {total_count, entries}
+//          GET  /enterprises/{id}            the team with its settings (afps_url: the AFP part)
+//          POST /users/devices               request access for this device (a new digest)
+//          GET  /users/devices/auth_url      answers once the device is permitted, else 401 {code}
 using System;
 using System.Threading;
 
@@ -21,24 +29,35 @@ namespace MivotoServer
     {
         public static int Main(string[] args)
         {
-            int afpPort = -1;
+            int afpPort = -1, httpPort = -1;
             for (int i = 1; i + 1 < args.Length; i += 2)
             {
                 if (args[i] == "--afp" && int.TryParse(args[i + 1], out var p)) afpPort = p;
+                else if (args[i] == "--http" && int.TryParse(args[i + 1], out var h)) httpPort = h;
                 else return Usage();
             }
-            if (args.Length == 0 || args.Length % 2 == 0 || afpPort < 0) return Usage();
+            if (args.Length == 0 || args.Length % 2 == 0 || (afpPort < 0 && httpPort < 0)) return Usage();
 
-            var afp = new AfpServer(args[0], afpPort);
-            afp.Start();
-            Console.WriteLine("AFP: listening on 127.0.0.1:{0}, serving {1}", afp.Port, args[0]);
+            if (afpPort >= 0)
+            {
+                var afp = new AfpServer(args[0], afpPort);
+                afp.Start();
+                afpPort = afp.Port;
+                Console.WriteLine("AFP: listening on 127.0.0.1:{0}, serving {1}", afp.Port, args[0]);
+            }
+            if (httpPort >= 0)
+            {
+                var web = new WebApi(args[0], httpPort, afpPort);
+                web.Start();
+                Console.WriteLine("HTTP: listening on 127.0.0.1:{0}, serving {1}", web.Port, args[0]);
+            }
             Thread.Sleep(Timeout.Infinite);
             return 0;
         }
 
         private static int Usage()
         {
-            Console.Error.WriteLine("usage: MivotoServer.exe <dataDir> [--afp <port>]");
+            Console.Error.WriteLine("usage: MivotoServer.exe <dataDir> [--afp <port>] [--http <port>]");
             return 1;
         }
     }

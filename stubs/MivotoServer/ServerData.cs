@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace MivotoServer
 {
@@ -12,6 +13,22 @@ namespace MivotoServer
     {
         [JsonProperty("users")]
         public List<User> Users { get; set; } = new List<User>();
+
+        /// <summary>
+        /// The team every user belongs to, served as it stands (id, name, domain, account, plan,
+        /// mivoto_type, storage_type, settings{item_mails, entire, share_link, ...}). The web API
+        /// also reads device_restriction (API calls need a permitted device) and payment_required
+        /// (API calls answer 402).
+        /// </summary>
+        [JsonProperty("enterprise")]
+        public JObject Enterprise { get; set; } = new JObject();
+
+        /// <summary>
+        /// Seconds an access token lives. The client refreshes it within 10 minutes of its expiry,
+        /// so a value under 600 makes it refresh before every call.
+        /// </summary>
+        [JsonProperty("token_lifetime")]
+        public int TokenLifetime { get; set; } = 7200;
 
         /// <summary>
         /// Read anew at each use, so an edited file counts at once. No file means no users.
@@ -32,5 +49,24 @@ namespace MivotoServer
 
         [JsonProperty("password")]
         public string Password { get; set; }
+
+        [JsonProperty("id")]
+        public string Id { get; set; }
+
+        [JsonProperty("name")]
+        public string Name { get; set; }
+
+        [JsonProperty("email")]
+        public string Email { get; set; }
+
+        [JsonProperty("role")]
+        public string Role { get; set; }
+
+        /// <summary>
+        /// "hotp" (a code sent by mail) or "totp" (a code from an app): the sign-in asks for a
+        /// one-time code. Null: password only.
+        /// </summary>
+        [JsonProperty("onetime")]
+        public string Onetime { get; set; }
     }
 }
