@@ -117,6 +117,11 @@ namespace Mivoto
                 return new ErrorInfo(strings.Err_require_set_onetime_password);
             }
 
+            if (error is HostEnvNotFoundException)
+            {
+                return new ErrorInfo(error.Message);
+            }
+
             if (error is BlockStorageNotSupportedException)
             {
                 return new ErrorInfo(strings.BlockStorageNotSupportedException);
