@@ -24,7 +24,7 @@ namespace Mivoto.Tests
             () => new ConfirmToUseMivotoSyncForm(),
             () => new NoDirectFileBinForm(),
             () => new SuggestPlanUpgradeForm(),
-            () => new LoginForm(null, TestServer.Airbrake, TestServer.NewClient(null)),
+            () => new LoginForm(null, TestServer.Airbrake, TestServer.ClientOn(null)),
         };
 
         static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(k => new[] { k }.Concat(All(k)));

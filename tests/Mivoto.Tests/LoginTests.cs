@@ -95,6 +95,18 @@ namespace Mivoto.Tests
         }
 
         [Fact]
+        public void ATeamThatPermitsOnlyItsDevicesAsksAccessForThisOne()
+        {
+            using (var server = new TestServer(data => data["enterprise"]["device_restriction"] = true))
+                WithLoginForm(server, "localhost", "alice", "s3cret", (form, client) =>
+                {
+                    var page = Find<AccessRequestPage>(form, "accessRequestPage");
+                    PumpUntil(() => page.Visible, "the access request page");
+                    Assert.False(client.Ready);
+                });
+        }
+
+        [Fact]
         public async Task TheTokenIsRefreshedNearItsExpiryAndSignsInAgainAtTheNextStart()
         {
             // A token of 601 s is within the client's 10 minutes of its expiry a second later.

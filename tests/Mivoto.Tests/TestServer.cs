@@ -70,12 +70,12 @@ namespace Mivoto.Tests
         /// </summary>
         public string HostsDir => Path.Combine(DataDir, ".client");
 
-        public MivotoClient NewClient(CliTok tok = null) => NewClient(HostsDir, tok);
+        public MivotoClient NewClient(CliTok tok = null) => ClientOn(HostsDir, tok);
 
         /// <summary>
         /// A client made the way the module makes it.
         /// </summary>
-        public static MivotoClient NewClient(string hostsDir, CliTok tok = null)
+        public static MivotoClient ClientOn(string hostsDir, CliTok tok = null)
         {
             var cnf = new CliCnf();
             tok = tok ?? new CliTok();
