@@ -13,7 +13,11 @@
 //          FPMoveAndRename, FPOpenFork, FPCloseFork, FPReadExt, FPWriteExt, FPSetForkParms,
 //          FPByteRangeLockExt.
 //   --http the web API (WebApi.cs: JSON, Bearer tokens; the user, team and token lifetime come from
-//          server.json; tokens, one-time codes and devices are kept in memory and under .mivoto/):
+//          server.json; tokens, one-time codes and devices are kept in memory and under .mivoto/).
+//          Every route but the token's needs a valid token (401), answers 402 while the team's
+//          payment_required is set and, where it has device_restriction, needs a permitted device
+//          (401 {code}; the device routes excepted). Each area adds its routes in WebApi.<Area>.cs.
+//          WebApi.Auth.cs:
 //          POST /oauth/token                 password grant (onetime_token, enterprise_account) and
 //                                            refresh grant; 400 {error, error_description}
 //          GET  /users/me                    the signed-in user, with enterprises {total_count, entries}
