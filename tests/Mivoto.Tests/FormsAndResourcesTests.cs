@@ -42,6 +42,7 @@ namespace Mivoto.Tests
             () => new UpdateErrorForm(),
             () => new VersionIsSkippedByUserRequestForm(),
             () => new VersionIsUpToDateForm(),
+            () => new LoginForm(null, TestServer.Airbrake, TestServer.ClientOn(null)),
         };
 
         static readonly RunOnItsThreadUsecase RunOnItsThread = form => action => form.Invoke(action);
