@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Linq;
 using System.Reactive.Disposables;
 using System.Security.Cryptography;
@@ -268,6 +269,16 @@ namespace Mivoto
         private Task<T> CallAsync<T>(BaseRequest request)
         {
             return macCli.GetJsonResponseAsync<T>(request.JsonModelForHttpError(typeof(ErrorModel), ErrorStatuses));
+        }
+
+        /// <summary>
+        /// An image the service answers (a thumbnail, an avatar, a group icon); null when it has
+        /// none (404).
+        /// </summary>
+        private Task<Bitmap> CallImageAsync(BaseRequest request)
+        {
+            return CallAsync<Bitmap>(request.ReturnValueForHttpError(null, 404)
+                .ResponseDecoder(answer => answer.result = new Bitmap(answer.responseStream)));
         }
 
         /// <summary>

@@ -1,0 +1,9 @@
+namespace Mivoto
+{
+    /// <summary>
+    /// The program's start (UserAgentBuilder reads its assembly).
+    /// </summary>
+    static class Program
+    {
+    }
+}
