@@ -17,10 +17,15 @@
 //          Every route but the token's needs a valid token (401), answers 402 while the team's
 //          payment_required is set and, where it has device_restriction, needs a permitted device
 //          (401 {code}; the device routes excepted). Each area adds its routes in WebApi.<Area>.cs.
+//          Items.cs (shared by the areas): item ids over the data folder's paths (.mivoto/ids.json),
+//          the user's My folder (.home/<login>, ids "0" and "01"), the projects of server.json's
+//          "projects" with their members' roles, and the log of changes made through the API
+//          (.mivoto/events.json).
 //          WebApi.Auth.cs:
 //          POST /oauth/token                 password grant (onetime_token, enterprise_account) and
 //                                            refresh grant; 400 {error, error_description}
-//          GET  /users/me                    the signed-in user, with enterprises {total_count, entries}
+//          GET  /users/me                    the signed-in user, with enterprises and volumes
+//                                            {total_count, entries}
 //          GET  /enterprises/{id}            the team with its settings (afps_url: the AFP part)
 //          POST /users/devices               request access for this device (a new digest)
 //          GET  /users/devices/auth_url      answers once the device is permitted, else 401 {code}

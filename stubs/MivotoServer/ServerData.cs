@@ -20,6 +20,9 @@ namespace MivotoServer
         /// also reads device_restriction (API calls need a permitted device) and payment_required
         /// (API calls answer 402).
         /// </summary>
+        [JsonProperty("projects")]
+        public List<Project> Projects { get; set; } = new List<Project>();
+
         [JsonProperty("enterprise")]
         public JObject Enterprise { get; set; } = new JObject();
 

@@ -94,11 +94,13 @@ namespace MivotoServer
         {
             var u = r.User;
             var e = r.Data.Enterprise;
+            var projects = ProjectsOf(r).Select(p => VolumeJson(r, p)).ToArray();
             var teams = e["id"] == null ? new JObject[0] : new[] { new JObject { ["id"] = e["id"], ["name"] = e["name"], ["domain"] = e["domain"], ["account"] = e["account"] } };
             return new
             {
                 id = u.Id, login = u.Login, email = u.Email, name = u.Name, role = u.Role,
                 enterprises = new { total_count = teams.Length, entries = teams },
+                volumes = new { total_count = projects.Length, entries = projects },
             };
         }
 

@@ -26,12 +26,17 @@ namespace Mivoto.Tests
     public sealed class TestServer : IDisposable
     {
         /// <summary>
-        /// alice signs in with a password, bob also with a one-time code sent by mail; their team.
+        /// alice signs in with a password, bob also with a one-time code sent by mail; their team
+        /// and its projects (each a folder of the data folder).
         /// </summary>
         public const string Data = @"{
   'users': [
     {'id': 'u1', 'login': 'alice', 'password': 's3cret', 'name': 'Alice Liddell', 'email': 'alice@example.com', 'role': 'member'},
     {'id': 'u2', 'login': 'bob', 'password': 'b0b', 'name': 'Bob', 'email': 'bob@example.com', 'role': 'member', 'onetime': 'hotp'}],
+  'projects': [
+    {'name': 'Alpha', 'members': [{'login': 'alice', 'role': 'manager'}, {'login': 'bob', 'role': 'readwrite'}]},
+    {'name': 'Beta', 'members': [{'login': 'alice', 'role': 'readonly_download'}]},
+    {'name': 'Old', 'archive': true, 'members': [{'login': 'alice', 'role': 'manager'}]}],
   'enterprise': {'id': 'e1', 'name': 'Wonderland', 'domain': 'localhost', 'account': 'wonder', 'plan': '2021', 'mivoto_type': 0,
     'storage_type': 'BLOCK STORAGE', 'settings': {'item_mails': {'default_limit': 3, 'max_limit': 10}, 'entire': {'with_sama': true},
       'share_link': {'enabled': true, 'create_share_link': true}}}
@@ -51,6 +56,8 @@ namespace Mivoto.Tests
             Directory.CreateDirectory(HostsDir);
             var data = JObject.Parse(Data);
             edit?.Invoke(data);
+            foreach (var project in data["projects"] ?? new JArray())
+                Directory.CreateDirectory(Path.Combine(DataDir, (string)project["name"]));
             File.WriteAllText(Path.Combine(DataDir, "server.json"), data.ToString());
             if (afp)
             {
