@@ -1,5 +1,4 @@
 using LibMisc;
-using LibMisc.Forms;
 using Sharpbrake.Client;
 using System;
 using System.ComponentModel;
@@ -61,6 +60,7 @@ namespace Mivoto
         /// </summary>
         private void bwDiag_DoWork(object sender, DoWorkEventArgs e)
         {
+            var protocol = this.env.request_protocol;
             var auth = this.env.request_host_auth ?? "";
             var api = this.env.request_host_api ?? "";
             var port = this.env.stone_host_port;
@@ -74,7 +74,7 @@ namespace Mivoto
                 log($"--- {auth} への接続を検証中 {time} ---\n", Color.Black);
                 // GetResponse throws WebException for error status codes, so reaching the next log
                 // line means any success response. The response is disposed at once.
-                var req = (HttpWebRequest) WebRequest.Create($"https://{auth}/");
+                var req = (HttpWebRequest) WebRequest.Create($"{protocol}://{auth}/");
                 req.Headers["X-NBS-Client"] = "win";
                 using (req.GetResponse())
                 {
@@ -103,7 +103,7 @@ namespace Mivoto
                     log($"--- {api} への接続を検証中 {time} ---\n", Color.Black);
                     // This endpoint needs sign-in. A 401 still proves the server answered. Any
                     // other status, or no response at all, is rethrown to the outer handler below.
-                    var req = (HttpWebRequest) WebRequest.Create($"https://{api}/users/me");
+                    var req = (HttpWebRequest) WebRequest.Create($"{protocol}://{api}/users/me");
                     req.Headers["X-NBS-Client"] = "win";
                     try
                     {

@@ -29,6 +29,10 @@
 //          GET  /enterprises/{id}            the team with its settings (afps_url: the AFP part)
 //          POST /users/devices               request access for this device (a new digest)
 //          GET  /users/devices/auth_url      answers once the device is permitted, else 401 {code}
+//          WebApi.Update.cs (no token needed; the files of the data folder's .updates/):
+//          GET  /                            front page: links to the files of .updates/
+//          GET  /appcast.xml                 the Sparkle appcast, .updates/appcast.xml
+//          GET  /updates/{name}              a file of .updates/ (an update an appcast item names)
 using System;
 using System.Threading;
 
