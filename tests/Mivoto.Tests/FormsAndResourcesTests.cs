@@ -43,9 +43,11 @@ namespace Mivoto.Tests
             () => new VersionIsSkippedByUserRequestForm(),
             () => new VersionIsUpToDateForm(),
             () => new LoginForm(null, TestServer.Airbrake, TestServer.ClientOn(null)),
+            () => new DEBUGForm(null, null),
+            () => { using (var server = new TestServer()) return UpdateAndDebugTests.Diagnose(server.NewClient()); },
         };
 
-        static readonly RunOnItsThreadUsecase RunOnItsThread = form => action => form.Invoke(action);
+        internal static readonly RunOnItsThreadUsecase RunOnItsThread = form => action => form.Invoke(action);
 
         static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(k => new[] { k }.Concat(All(k)));
 

@@ -77,16 +77,18 @@ namespace Mivoto.Tests
         /// </summary>
         public string HostsDir => Path.Combine(DataDir, ".client");
 
-        public MivotoClient NewClient(CliTok tok = null) => ClientOn(HostsDir, tok);
+        public MivotoClient NewClient(CliTok tok = null, Action<MacCli> withMacCli = null) => ClientOn(HostsDir, tok, withMacCli);
 
         /// <summary>
-        /// A client made the way the module makes it.
+        /// A client made the way the module makes it; withMacCli gets its MacCli.
         /// </summary>
-        public static MivotoClient ClientOn(string hostsDir, CliTok tok = null)
+        public static MivotoClient ClientOn(string hostsDir, CliTok tok = null, Action<MacCli> withMacCli = null)
         {
             var cnf = new CliCnf();
             tok = tok ?? new CliTok();
-            return new MivotoClient(new MacCli(cnf, tok, Airbrake), cnf, tok, new CliTokUtil(tok),
+            var macCli = new MacCli(cnf, tok, Airbrake);
+            withMacCli?.Invoke(macCli);
+            return new MivotoClient(macCli, cnf, tok, new CliTokUtil(tok),
                 new ProvideHostDataRepository(() => YCodec.Codec().CreateDecryptor(), () => hostsDir),
                 new VerifyEnterpriseFeatureUsecase());
         }
