@@ -149,7 +149,9 @@ namespace Mivoto.Tests
                         Assert.Equal("1.2.0", Offer().CurrentItem.Version);
                         All(Offer()).OfType<Button>().Single(b => b.Text == "インストール").PerformClick();
                         PumpUntil(() => Application.OpenForms.OfType<DownloadingUpdateForm>().SingleOrDefault()?.GetActivePage() is ReadyToInstallPage, "the download");
-                        Assert.Equal(update, File.ReadAllBytes(Path.Combine(Path.GetTempPath(), "Mivoto-1.2.0.exe")));
+                        var downloaded = Path.Combine(Path.GetTempPath(), "Mivoto-1.2.0.exe");
+                        Assert.Equal(update, File.ReadAllBytes(downloaded));
+                        File.Delete(downloaded);
                         // Closing the window installs nothing.
                         Application.OpenForms.OfType<DownloadingUpdateForm>().Single().Close();
                     }));
