@@ -1,3 +1,5 @@
+using Mivoto.Interfaces;
+
 namespace Mivoto
 {
     /// <summary>
@@ -5,5 +7,9 @@ namespace Mivoto
     /// </summary>
     static class Program
     {
+        /// <summary>
+        /// The tray's balloons (StormUiAction's STORM notices); the start sets it.
+        /// </summary>
+        internal static INotificationWindow trayform;
     }
 }
