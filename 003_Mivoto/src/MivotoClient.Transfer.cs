@@ -105,7 +105,6 @@ namespace Mivoto
             request.ContentLength = stream.Length;
             request.AllowWriteStreamBuffering = false;
             request.Headers["Content-MD5"] = md5Base64;
-            request.Timeout = Timeout.Infinite;
             using (token.Register(request.Abort))
             {
                 using (var body = await request.GetRequestStreamAsync())

@@ -29,6 +29,24 @@
 //          GET  /enterprises/{id}            the team with its settings (afps_url: the AFP part)
 //          POST /users/devices               request access for this device (a new digest)
 //          GET  /users/devices/auth_url      answers once the device is permitted, else 401 {code}
+//          WebApi.Transfer.cs (items of the My folder, "0"/"01", and of the projects; 403 without the
+//          role's right, can_upload or can_download):
+//          GET  /folders/{id}/nodes          the folders and files in it ("projects": the user's
+//                                            projects), with my_role and my_permissions
+//          GET  /files/{id}, /folders/{id}   the item; a folder with item_collection {entries}
+//          POST /folders                     {name, parent:{id}}: a new folder (one of that name
+//                                            already there is the answer)
+//          GET  /items/knock                 ?name&size&knock_id: room for the file in the folder's
+//                                            project, else 422 {code: item_quota_error}
+//          POST /folders/{id}/multipart_uploads               {size}: a new upload {s3key}
+//          POST /folders/{id}/multipart_uploads/{key}/parts/{n} {url} to PUT part n to
+//          PUT  /multipart_uploads/{key}/parts/{n}?signature  the part (Content-MD5 checked); ETag
+//          POST /folders/{id}/multipart_uploads/{key}/finish  {name, etags}: the parts joined into
+//                                            the file (a "create" event), the item
+//          DELETE /folders/{id}/multipart_uploads/{key}       drops the upload and its parts
+//          GET  /files/{id}/token            {url} from which the file is read while the server runs
+//          GET  /downloads/{token}           the file, or the Range asked (206, Content-Range)
+//          GET  /files/{id}/sha1             {sha1}: the content's SHA-1 in lower-case hex
 using System;
 using System.Threading;
 

@@ -3,9 +3,12 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reactive.Subjects;
 using System.Reflection;
 using System.Resources;
 using System.Windows.Forms;
+using Autofac;
+using LiteDB;
 using Mivoto.Forms;
 using Mivoto.Forms.Sparkle;
 using Mivoto.Models;
@@ -43,7 +46,23 @@ namespace Mivoto.Tests
             () => new VersionIsSkippedByUserRequestForm(),
             () => new VersionIsUpToDateForm(),
             () => new LoginForm(null, TestServer.Airbrake, TestServer.ClientOn(null)),
+            () => new Util.Resume2.UploaderForm(TestServer.ClientOn(null), new Util.FileThumbnailOf(), new Util.OnBeforeUnload(),
+                new BehaviorSubject<Util.Resume2.UpGround>(new Util.Resume2.UpGround()), null, new Util.Resume2.TaskObserver(), null,
+                new Util.Resume2.SaveToDb(new LiteDatabase(new MemoryStream()))),
+            () => new Util.Resume2.DL.DownloaderForm(TestServer.ClientOn(null), new Util.FileThumbnailOf(), new Util.OnBeforeUnload(),
+                new BehaviorSubject<Util.Resume2.DL.DownGround>(new Util.Resume2.DL.DownGround()), null, new Util.Resume2.TaskObserver(), null,
+                new Util.Resume2.DL.Downloader.DummySave()),
+            () => new Storm.StormLocalUploaderForm(Thumbnails(), TestServer.ClientOn(null), new[] { "a.txt" }, TestServer.Airbrake, null),
+            () => new Storm.StormMultiUploadForm(TestServer.ClientOn(null), null, new Util.Resume.UpJobManager(null, null), new Util.FileThumbnailOf(), null, new Util.OnBeforeUnload()),
+            () => new Storm.StormMultiDownloadForm(TestServer.ClientOn(null), null, new Util.Resume.DownloadJobManager(null, null), new Util.FileThumbnailOf(), null, new Util.OnBeforeUnload()),
         };
+
+        static IContainer Thumbnails()
+        {
+            var builder = new ContainerBuilder();
+            builder.RegisterType<Util.FileThumbnailOf>();
+            return builder.Build();
+        }
 
         static readonly RunOnItsThreadUsecase RunOnItsThread = form => action => form.Invoke(action);
 
