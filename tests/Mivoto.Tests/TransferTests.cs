@@ -30,11 +30,6 @@ namespace Mivoto.Tests
     /// </summary>
     public class TransferTests
     {
-        private class Balloons : INotificationWindow
-        {
-            public void ShowBalloonTip(int timeout, string tipTitle, string tipText, ToolTipIcon tipIcon) { }
-        }
-
         /// <summary>
         /// The area's parts, registered as MivotoModule registers them, with the jobs database at
         /// db. Made on the UI thread.
@@ -44,7 +39,7 @@ namespace Mivoto.Tests
             var b = new ContainerBuilder();
             b.RegisterInstance(client).AsImplementedInterfaces().As<MivotoClient>();
             b.RegisterInstance(new RunOnUIThread(SynchronizationContext.Current));
-            b.RegisterInstance<INotificationWindow>(new Balloons()).Keyed<INotificationWindow>("STORM");
+            b.RegisterInstance<INotificationWindow>(new NotificationWindowImpl((timeout, title, text, icon) => { })).Keyed<INotificationWindow>("STORM");
             b.RegisterInstance(Airbrake);
             b.RegisterType<OnBeforeUnload>().SingleInstance().Keyed<OnBeforeUnload>("onBeforeDisconnect");
             b.RegisterType<FileThumbnailOf>().SingleInstance();
