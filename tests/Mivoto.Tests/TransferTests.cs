@@ -158,7 +158,7 @@ namespace Mivoto.Tests
                             var action = storm.Resolve<StormUiAction>();
                             grounds.OnNext(storm.Resolve<SaveToDb>().LoadUpGround());
                             Follow(action, $"http://alice@localhost/folder/{alpha}?action=resumable_upload&fileList={Uri.EscapeDataString(folder)}");
-                            PumpUntilDone(() => grounds.Value.Roots.Select(r => (r.Done, r.TaskState.Value)), 300);
+                            PumpUntilDone(() => grounds.Value.Roots.Select(r => (r.Done, r.TaskState.Value)), 100);
                             Application.OpenForms.OfType<UploaderForm>().Single().Close();
                         }
                     });
