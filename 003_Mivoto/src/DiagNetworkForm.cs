@@ -1,5 +1,4 @@
 using LibMisc;
-using LibMisc.Forms;
 using Sharpbrake.Client;
 using System;
 using System.ComponentModel;

@@ -59,9 +59,18 @@ namespace Mivoto
         private readonly Timer refreshTimer;
         private int refreshSuspended;
         private HostEnvironment hostEnv;
+        private readonly Sharpbrake.Client.AirbrakeNotifier airbrake;
+        private readonly Dokannp3Remote dokannp3Remote;
+        private readonly MivotoEndPointServer endPointServer;
+
+        /// <summary>
+        /// The password of the sign-in, which the drives' AFP login takes.
+        /// </summary>
+        private string connPassword;
 
         public MivotoClient(MacCli macCli, CliCnf cliCnf, CliTok cliTok, CliTokUtil cliTokUtil,
-            ProvideHostDataRepository hostData, VerifyEnterpriseFeatureUsecase verifyEnterpriseFeature)
+            ProvideHostDataRepository hostData, VerifyEnterpriseFeatureUsecase verifyEnterpriseFeature,
+            Sharpbrake.Client.AirbrakeNotifier airbrake, Dokannp3Remote dokannp3Remote, MivotoEndPointServer endPointServer)
         {
             this.macCli = macCli;
             this.cliCnf = cliCnf;
@@ -69,6 +78,9 @@ namespace Mivoto
             this.cliTokUtil = cliTokUtil;
             this.hostData = hostData;
             this.verifyEnterpriseFeature = verifyEnterpriseFeature;
+            this.airbrake = airbrake;
+            this.dokannp3Remote = dokannp3Remote;
+            this.endPointServer = endPointServer;
             refreshTimer = new Timer(_ => RefreshIfNearExpiry());
             // Each new refresh token is kept for the next start (ConnInfo.AllowRe).
             macCli.RefreshByDone = _ =>
@@ -220,6 +232,7 @@ namespace Mivoto
             UserId = Me.id;
             Login = Me.login;
             Host = host;
+            connPassword = ci.P;
             LoggedIn = true;
             SetProgress(ui, 75);
 

@@ -83,8 +83,9 @@ namespace Mivoto {
             autoMountOptionView.DataSource = new Models.AutoMountOption();
             checkBoxAutoConnect.DataBindings.Add("Checked", autoMountOptionView, "AutoConnect");
             // The colon is added for display only; the stored drive letter stays bare, e.g. "E"
-            // shows as "E:".
-            buttonDriveLetter.DataBindings.Add("Text", autoMountOptionView, "DriveLetter").Format += (sender, e) => {
+            // shows as "E:". The menu sets the letter: the button's text is never written back
+            // (Mono would write it back, colon and all, whenever the form validates).
+            buttonDriveLetter.DataBindings.Add("Text", autoMountOptionView, "DriveLetter", false, DataSourceUpdateMode.Never).Format += (sender, e) => {
                 e.Value = e.Value?.ToString() + ":";
             };
             // Offers D: through Z: only. A click writes to whatever option the binding source

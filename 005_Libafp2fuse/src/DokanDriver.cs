@@ -63,6 +63,8 @@ namespace Libafp2fuse
 
 		private string mountPoint;
 		private ManualResetEvent evStop=new ManualResetEvent(false);
+		// Set while Dokan has the drive mounted (between its Mounted and Unmounted calls).
+		private ManualResetEvent evMounted=new ManualResetEvent(false);
 
 		private ulong nextInfoId=1;
 		private object syncNextInfoId=new Object();
@@ -101,6 +103,8 @@ namespace Libafp2fuse
 					bool[] f=new bool[26];
 					// Marks every letter already in use.
 					foreach(var i in Environment.GetLogicalDrives()) {
+						// Off Windows (Mono) the list holds mount points such as "/", no letters.
+						if(i.Length<2 || i[1]!=':') {continue;}
 						f[Char.ToUpperInvariant(i[0])-'A']=true;
 					}
 					// The search starts at LetterNum and takes the first unused letter up to Z.
@@ -119,6 +123,7 @@ namespace Libafp2fuse
 					dokanOptions=DokanOptions.NetworkDrive;
 					if(IsReadOnly){dokanOptions|=DokanOptions.WriteProtection;}
 					mountPoint=letter.ToString()+@":\";
+					evMounted.Reset();
 					
 					mountTask=Task.Run(()=>{
 						try{
@@ -156,7 +161,7 @@ namespace Libafp2fuse
 							Stop();
 							throw new ApplicationException();
 						}
-					} while(!MountCheckUtil.IsDokanDrive(mountPoint));
+					} while(!MountCheckUtil.IsDokanDrive(mountPoint, evMounted));
 
 					// WinFsp0.21以前では、すでにドライブレター占有されていてもマウント試行のみを伴って常にドライブが建つと思われるので確認する。
 					// DokanNetも最新版ではありえないと思われる。
@@ -1168,6 +1173,7 @@ FILE_WRITE_DATA		uWrite	--w-	 writableがtrue
 		}
 		public NtStatus Unmounted(DokanFileInfo info)
 		{
+			evMounted.Reset();
 			return NtStatus.Success;
 		}
 
@@ -1210,6 +1216,7 @@ FILE_WRITE_DATA		uWrite	--w-	 writableがtrue
 
 		public NtStatus Mounted(DokanFileInfo info)
 		{
+			evMounted.Set();
 			return NtStatus.Success;
 		}
 
@@ -1243,13 +1250,19 @@ FILE_WRITE_DATA		uWrite	--w-	 writableがtrue
 			static extern uint QueryDosDevice(string lpDeviceName, StringBuilder lpTargetPath, int ucchMax);
 			/// <summary>
 			/// True when QueryDosDevice resolves the drive to any device, whichever driver owns it.
-			/// The buffer holds 260 characters.
+			/// The buffer holds 260 characters. Off Windows (Mono) there is no kernel32 to ask:
+			/// there the drive is up once Dokan has called Mounted (mounted is set).
 			/// </summary>
-			internal static bool IsDokanDrive(string drive) {
+			internal static bool IsDokanDrive(string drive, WaitHandle mounted) {
 				StringBuilder pathResolved=new StringBuilder(260);
 				// Substring(0, 2) turns a mount point like "G:\" into "G:", the form
 				// QueryDosDevice takes.
-				uint resolvedBytes=QueryDosDevice(drive.Substring(0, 2), pathResolved, pathResolved.Capacity);
+				uint resolvedBytes;
+				try {
+					resolvedBytes=QueryDosDevice(drive.Substring(0, 2), pathResolved, pathResolved.Capacity);
+				} catch(Exception e) when(e is DllNotFoundException || e is EntryPointNotFoundException) {
+					return mounted.WaitOne(0);
+				}
 				if(resolvedBytes!=0) {return true;}
 				return false;
 			}

@@ -83,12 +83,18 @@ namespace MivotoServer
         private IEnumerable<string> VolumeNames() =>
             Directory.GetDirectories(dataDir).Select(Path.GetFileName).Where(n => !n.StartsWith(".")).OrderBy(n => n, StringComparer.Ordinal);
 
-        private Volume VolumeNamed(string name)
+        /// <summary>
+        /// A top folder, or the user's own My folder (.home/&lt;login&gt;, made on first use) under
+        /// the user's login.
+        /// </summary>
+        private Volume VolumeNamed(string name, string user)
         {
-            if (!VolumeNames().Contains(name)) throw new AfpError(ParamErr);
+            var root = VolumeNames().Contains(name) ? Path.Combine(dataDir, name)
+                : name == user ? Directory.CreateDirectory(Path.Combine(dataDir, ".home", user)).FullName
+                : throw new AfpError(ParamErr);
             if (!volumes.TryGetValue(name, out var v))
             {
-                volumes[name] = v = new Volume { Name = name, Root = Path.Combine(dataDir, name), Id = (ushort)(volumes.Count + 1) };
+                volumes[name] = v = new Volume { Name = name, Root = root, Id = (ushort)(volumes.Count + 1) };
             }
             return v;
         }
@@ -217,10 +223,10 @@ namespace MivotoServer
             return 0;
         }
 
-        private int FPOpenVol(Req r, Buf w)
+        private int FPOpenVol(Session s, Req r, Buf w)
         {
             var bitmap = r.U16();
-            var v = VolumeNamed(r.Pstr(Encoding.UTF8).Normalize(NormalizationForm.FormC));
+            var v = VolumeNamed(r.Pstr(Encoding.UTF8).Normalize(NormalizationForm.FormC), s.User);
             w.U16(bitmap);
             VolParams(w, v, bitmap);
             return 0;

@@ -281,7 +281,7 @@ namespace MivotoServer
                         case 17: return FPGetVolParms(r, w);
                         case 20: EndSession(c); return 0;                       // FPLogout
                         case 23: return FPMoveAndRename(r);
-                        case 24: return FPOpenVol(r, w);
+                        case 24: return FPOpenVol(s, r, w);
                         case 25: return FPOpenDir(r, w);
                         case 26: return FPOpenFork(s, flag, r, w);
                         case 28: return FPRename(r);

@@ -39,6 +39,12 @@ namespace MivotoServer
 
         [JsonProperty("role")]
         public string Role { get; set; }
+
+        /// <summary>
+        /// The project is in the member's quick access.
+        /// </summary>
+        [JsonProperty("quick_access")]
+        public bool QuickAccess { get; set; }
     }
 
     /// <summary>
@@ -200,11 +206,15 @@ namespace MivotoServer
                 ["vol_size_limit"] = p.SizeLimit,
                 ["vol_size"] = dir.Exists ? dir.EnumerateFiles("*", SearchOption.AllDirectories).Sum(f => f.Length) : 0,
                 ["volume_type"] = p.Archive ? "2" : "1",
-                ["volume_users"] = new JArray(p.Members.Select((m, i) => new JObject
+                ["volume_users"] = new JObject
                 {
-                    ["id"] = i + 1, ["volume_id"] = id, ["user_id"] = r.Data.FindUser(m.Login)?.Id, ["role"] = m.Role,
-                    ["user"] = r.Data.FindUser(m.Login) is User u ? UserJson(u) : null,
-                })),
+                    ["total_count"] = p.Members.Count,
+                    ["entries"] = new JArray(p.Members.Select((m, i) => new JObject
+                    {
+                        ["id"] = i + 1, ["volume_id"] = id, ["user_id"] = r.Data.FindUser(m.Login)?.Id, ["role"] = m.Role,
+                        ["user"] = r.Data.FindUser(m.Login) is User u ? MemberJson(r, u) : null,
+                    })),
+                },
                 ["my_role"] = RoleNumber(role), ["my_rank"] = RoleNumber(role) * 100,
                 ["my_permissions"] = PermissionsOf(role),
             };

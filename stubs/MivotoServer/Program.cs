@@ -29,6 +29,15 @@
 //          GET  /enterprises/{id}            the team with its settings (afps_url: the AFP part)
 //          POST /users/devices               request access for this device (a new digest)
 //          GET  /users/devices/auth_url      answers once the device is permitted, else 401 {code}
+//          WebApi.Mount.cs (the project window; its drives are the AFP part's volumes, where FPOpenVol
+//          also opens the user's own My folder under the user's login):
+//          GET  /folders/{id}/children       id "projects": the user's projects; "quick_access": those
+//                                            of which the user's membership has quick_access; each
+//                                            a folder with its volume {total_count, entries}
+//          GET  /users                       the team's users (group_id, avatar_url)
+//          GET  /enterprises/{id}/groups     the team's groups (server.json "groups")
+//          GET  /users/{id}/avatar           .avatars/users/<login>.png, else 404
+//          GET  /groups/{id}/icon            .avatars/groups/<id>.png, else 404
 using System;
 using System.Threading;
 

@@ -23,6 +23,12 @@ namespace MivotoServer
         [JsonProperty("projects")]
         public List<Project> Projects { get; set; } = new List<Project>();
 
+        /// <summary>
+        /// The team's groups: id, name, common_name (a user's group_id names one).
+        /// </summary>
+        [JsonProperty("groups")]
+        public List<JObject> Groups { get; set; } = new List<JObject>();
+
         [JsonProperty("enterprise")]
         public JObject Enterprise { get; set; } = new JObject();
 
@@ -71,5 +77,8 @@ namespace MivotoServer
         /// </summary>
         [JsonProperty("onetime")]
         public string Onetime { get; set; }
+
+        [JsonProperty("group_id")]
+        public string GroupId { get; set; }
     }
 }

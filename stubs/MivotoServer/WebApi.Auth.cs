@@ -99,6 +99,7 @@ namespace MivotoServer
             return new
             {
                 id = u.Id, login = u.Login, email = u.Email, name = u.Name, role = u.Role,
+                group_id = u.GroupId, avatar_url = MemberJson(r, u)["avatar_url"],
                 enterprises = new { total_count = teams.Length, entries = teams },
                 volumes = new { total_count = projects.Length, entries = projects },
             };

@@ -43,6 +43,7 @@ namespace Mivoto.Tests
             () => new VersionIsSkippedByUserRequestForm(),
             () => new VersionIsUpToDateForm(),
             () => new LoginForm(null, TestServer.Airbrake, TestServer.ClientOn(null)),
+            () => new MountForm(new Autofac.ContainerBuilder().Build(), TestServer.Airbrake, TestServer.ClientOn(null), new AvatarResolver(), () => new AboutForm()),
         };
 
         static readonly RunOnItsThreadUsecase RunOnItsThread = form => action => form.Invoke(action);

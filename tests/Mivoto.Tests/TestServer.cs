@@ -49,7 +49,15 @@ namespace Mivoto.Tests
         public readonly AfpServer Afp;
 
         /// <summary>
-        /// The data is Data as edit leaves it; afp also starts the AFP part.
+        /// The shell entries of the drives its clients mount (cleared at the end), and the shell
+        /// endpoint they name.
+        /// </summary>
+        public readonly Dokannp3Remote Drives = new Dokannp3Remote(Airbrake);
+        public readonly MivotoEndPointServer EndPoint = new MivotoEndPointServer(Airbrake);
+
+        /// <summary>
+        /// The data is Data as edit leaves it; afp also starts the AFP part (and the shell
+        /// endpoint that its drives name).
         /// </summary>
         public TestServer(Action<JObject> edit = null, bool afp = false)
         {
@@ -63,6 +71,7 @@ namespace Mivoto.Tests
             {
                 Afp = new AfpServer(DataDir, 0);
                 Afp.Start();
+                EndPoint.Start(_ => { });
             }
             Web = new WebApi(DataDir, 0, Afp?.Port ?? -1);
             Web.Start();
@@ -77,18 +86,19 @@ namespace Mivoto.Tests
         /// </summary>
         public string HostsDir => Path.Combine(DataDir, ".client");
 
-        public MivotoClient NewClient(CliTok tok = null) => ClientOn(HostsDir, tok);
+        public MivotoClient NewClient(CliTok tok = null) => ClientOn(HostsDir, tok, this);
 
         /// <summary>
         /// A client made the way the module makes it.
         /// </summary>
-        public static MivotoClient ClientOn(string hostsDir, CliTok tok = null)
+        public static MivotoClient ClientOn(string hostsDir, CliTok tok = null, TestServer server = null)
         {
             var cnf = new CliCnf();
             tok = tok ?? new CliTok();
             return new MivotoClient(new MacCli(cnf, tok, Airbrake), cnf, tok, new CliTokUtil(tok),
                 new ProvideHostDataRepository(() => YCodec.Codec().CreateDecryptor(), () => hostsDir),
-                new VerifyEnterpriseFeatureUsecase());
+                new VerifyEnterpriseFeatureUsecase(), Airbrake,
+                server?.Drives ?? new Dokannp3Remote(Airbrake), server?.EndPoint ?? new MivotoEndPointServer(Airbrake));
         }
 
         /// <summary>
@@ -176,6 +186,8 @@ namespace Mivoto.Tests
         {
             Web.Stop();
             Afp?.Stop();
+            EndPoint.Stop();
+            Drives.Clear();
             Directory.Delete(DataDir, true);
         }
     }
