@@ -166,7 +166,7 @@ namespace Mivoto
         /// <summary>
         /// Mounts in the background: the AFP login to the team's AFP server (afps_url) with the
         /// user's password, the volume (the project's, or the user's own under the login), then the
-        /// drive from the mount's LetterNum on (the first free letter) and its shell entry
+        /// drive on the first free letter from the mount's LetterNum on, and its shell entry
         /// (Dokannp3Remote). MountProgress tells the start and the end (with the error, if any);
         /// mount.MountDone is raised once the drive is up. A mount already up is only reported done.
         /// </summary>
@@ -175,7 +175,7 @@ namespace Mivoto
             var ui = mountUi = SynchronizationContext.Current;
             if (FindMountedMountOf(mount) is MivotoMount up)
             {
-                Raise(ui, () => MountDone(up));
+                Raise(ui, () => MountDone(mount.MountDone, up));
                 return MountStatus.Done;
             }
             Raise(ui, () => MountProgress?.Invoke(this, new MountProgressEventArgs { Wip = true }));
@@ -197,13 +197,13 @@ namespace Mivoto
                     mount.SpaceUsed = used ?? (long)(stat.BytesTotal - stat.BytesFree);
 
                     var settings = Enterprise.settings;
-                    var noShareLink = settings?.share_link?.enabled != true || settings.share_link.create_share_link != true;
+                    var noShareLink = !(settings?.share_link?.enabled == true && settings.share_link.create_share_link);
                     var dokan = new DokanDriver(airbrake)
                     {
                         FS = afp,
                         QQ = mount,
                         CQ = mount,
-                        LetterNum = mount.LetterNum,
+                        LetterNum = FreeLetterFrom(mount.LetterNum),
                         IsReadOnly = !mount.MountInfo.GetPermissionsOrDefault().canUpload,
                         UncPath = @"\" + mount.UncHost + @"\" + mount.UncShare,
                     };
@@ -221,7 +221,7 @@ namespace Mivoto
                         mounted.Add(mount);
                     dokannp3Remote.Add(dokan.MountPoint, endPoint, mount.UncHost, mount.UncShare,
                         IsVisitor && settings?.visitor?.ban_item_mail == true, noShareLink, noShareLink);
-                    Raise(ui, () => MountDone(mount));
+                    Raise(ui, () => MountDone(mount.MountDone, mount));
                 }
                 catch (Exception e)
                 {
@@ -234,14 +234,26 @@ namespace Mivoto
         }
 
         /// <summary>
-        /// The drive is up: the mount's done handler (opening Explorer, which a system without it
+        /// The first letter from letterNum on that none of this client's drives holds (Windows
+        /// lists them as drives in use; Mono lists no drive letters).
+        /// </summary>
+        private int FreeLetterFrom(int letterNum)
+        {
+            lock (mounted)
+                while (mounted.Any(one => one.DokanDrv.MountPoint[0] - 'A' == letterNum))
+                    letterNum++;
+            return letterNum;
+        }
+
+        /// <summary>
+        /// The drive is up: the caller's done handler (opening Explorer, which a system without it
         /// cannot: that is only logged), then the final report.
         /// </summary>
-        private void MountDone(MivotoMount mount)
+        private void MountDone(EventHandler<MountDoneEventArgs> onMountDone, MivotoMount mount)
         {
             try
             {
-                mount.MountDone?.Invoke(this, new MountDoneEventArgs { Mount = mount });
+                onMountDone?.Invoke(this, new MountDoneEventArgs { Mount = mount });
             }
             catch (Exception e)
             {

@@ -161,7 +161,20 @@ namespace Mivoto.Tests
                         using (var key = Registry.CurrentUser.OpenSubKey(@"Software\Syvidor Inc.\Mivoto\Drives\" + mount.DokanDrv.MountPoint[0]))
                             Assert.Equal(@"\\localhost\alice-Alpha", key.GetValue("RemoteName"));
 
+                        // My folder goes on the next free letter.
+                        File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(server.DataDir, ".home", "alice")).FullName, "mine.txt"), "mine");
+                        Select(form, strings.MyFolder);
+                        connect.PerformClick();
+                        PumpUntil(() => connect.Enabled, "the second mount's end", 60);
+                        var home = (MivotoMount)connect.Tag;
+                        Assert.NotEqual(mount.DokanDrv.MountPoint, home.DokanDrv.MountPoint);
+                        ops = Dokan.GetMounted(home.DokanDrv.MountPoint);
+                        Assert.Equal(NtStatus.Success, ops.CreateFile(@"\", FileAccess.GenericRead, FileShare.ReadWrite, FileMode.Open, FileOptions.None, FileAttributes.Directory, root = new DokanFileInfo { IsDirectory = true }));
+                        Assert.Equal(NtStatus.Success, ops.FindFiles(@"\", out files, root));
+                        Assert.Equal(new[] { "mine.txt" }, files.Select(f => f.FileName));
+
                         mount.Unmount();
+                        home.Unmount();
                         Assert.Null(Dokan.GetMounted(mount.DokanDrv.MountPoint));
                         Assert.False(mount.IsMounted);
                     }
