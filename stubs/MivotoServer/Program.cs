@@ -51,6 +51,15 @@
 //          GET  /files/{id}/token            {url} from which the file is read while the server runs
 //          GET  /downloads/{token}           the file, or the Range asked (206, Content-Range)
 //          GET  /files/{id}/sha1             {sha1}: the content's SHA-1 in lower-case hex
+//          WebApi.Mount.cs (the project window; its drives are the AFP part's volumes, where FPOpenVol
+//          also opens the user's own My folder under the user's login):
+//          GET  /folders/{id}/children       id "projects": the user's projects; "quick_access": those
+//                                            of which the user's membership has quick_access; each
+//                                            a folder with its volume {total_count, entries}
+//          GET  /users                       the team's users (group_id, avatar_url)
+//          GET  /enterprises/{id}/groups     the team's groups (server.json "groups")
+//          GET  /users/{id}/avatar           .avatars/users/<login>.png, else 404
+//          GET  /groups/{id}/icon            .avatars/groups/<id>.png, else 404
 using System;
 using System.Threading;
 

@@ -57,6 +57,7 @@ namespace Mivoto.Tests
             () => new Storm.StormLocalUploaderForm(Thumbnails(), TestServer.ClientOn(null), new[] { "a.txt" }, TestServer.Airbrake, null),
             () => new Storm.StormMultiUploadForm(TestServer.ClientOn(null), null, new Util.Resume.UpJobManager(null, null), new Util.FileThumbnailOf(), null, new Util.OnBeforeUnload()),
             () => new Storm.StormMultiDownloadForm(TestServer.ClientOn(null), null, new Util.Resume.DownloadJobManager(null, null), new Util.FileThumbnailOf(), null, new Util.OnBeforeUnload()),
+            () => new MountForm(new Autofac.ContainerBuilder().Build(), TestServer.Airbrake, TestServer.ClientOn(null), new AvatarResolver(), () => new AboutForm()),
         };
 
         static IContainer Thumbnails()
