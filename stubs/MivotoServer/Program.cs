@@ -29,6 +29,26 @@
 //          GET  /enterprises/{id}            the team with its settings (afps_url: the AFP part)
 //          POST /users/devices               request access for this device (a new digest)
 //          GET  /users/devices/auth_url      answers once the device is permitted, else 401 {code}
+//          WebApi.Sync.cs (403 {code: forbidden} where the role does not allow the change):
+//          GET  /folders/{id}/items          a page of the folder's items (?offset, ?limit)
+//          GET  /events/latest               the newest event the user may see ([] or [one])
+//          GET  /events                      the events after ?after (an action_id), oldest first
+//          DELETE /files/{id}, /folders/{id} delete (event "trash")
+//          PUT  /files/{id}, /folders/{id}   rename {name} or move {parent: {id}} (event "rename"/"move")
+//          POST /files/{id}/multipart_modify {size} -> {s3key}; .../{key}/parts/{n} -> {url};
+//               .../{key}/finish {etags} -> the item with the new content (event "modify");
+//               DELETE .../{key} drops the upload
+//          PUT  /multipart/{key}/{n}         a part's bytes (no token; Content-MD5) -> ETag
+//          WebApi.TransferForSync.cs (a copy of the transfer routes the sync engine uses):
+//          GET  /folders/{id}/nodes          the folder's children ("projects": the user's
+//                                            projects) with my_role and my_permissions
+//          GET  /files/{id}, /folders/{id}   the item (a folder with its item_collection)
+//          GET  /files/{id}/token -> {url}; GET /downloads/{token} the bytes (Range: 206)
+//          GET  /files/{id}/sha1             {sha1} in lower-case hex
+//          POST /folders {name, parent: {id}} a new folder (event "create")
+//          GET  /items/knock                 may name (?name, ?size) go into ?knock_id
+//          POST /folders/{id}/multipart_upload {size} -> {s3key}; .../{key}/parts/{n} -> {url};
+//               .../{key}/finish {etags, name} -> the new file (event "create"); DELETE .../{key}
 using System;
 using System.Threading;
 
