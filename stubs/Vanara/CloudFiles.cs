@@ -7,7 +7,8 @@
 // - A connection holds the provider's callback table. Hydrate, list (CloudFilter.Enumerate), delete
 //   and rename call the matching callback on a pool thread with a new transfer key and wait (up to a
 //   minute, as Windows does) until CfExecute answers that key; delete and rename act only when the
-//   answer is success, and a rename is followed by NOTIFY_RENAME_COMPLETION.
+//   answer is success, and a rename is followed by NOTIFY_RENAME_COMPLETION. A write
+//   (CloudFilter.Write) takes a placeholder out of sync, as the filter does on Windows.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -31,6 +32,17 @@ namespace Vanara.PInvoke
             var native = CloudFiles.Native(path);
             if (CloudFiles.StateOf(native)?.Offline == true)
                 CloudFiles.Hydrate(native).ThrowIfFailed();
+        }
+
+        /// <summary>Writing a file's whole content: a placeholder is opened (hydrated) first and is no longer in sync after.</summary>
+        public static void Write(string path, byte[] content)
+        {
+            Open(path);
+            var native = CloudFiles.Native(path);
+            File.WriteAllBytes(native, content);
+            var usn = 0L;
+            if (CloudFiles.StateOf(native) != null)
+                CloudFiles.Change(native, s => s.InSync = false, ref usn).ThrowIfFailed();
         }
 
         /// <summary>Lists a folder; a placeholder folder not yet populated is first filled by the provider (FETCH_PLACEHOLDERS).</summary>

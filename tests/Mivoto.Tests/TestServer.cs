@@ -37,7 +37,7 @@ namespace Mivoto.Tests
     {'name': 'Alpha', 'members': [{'login': 'alice', 'role': 'manager'}, {'login': 'bob', 'role': 'readwrite'}]},
     {'name': 'Beta', 'members': [{'login': 'alice', 'role': 'readonly_download'}]},
     {'name': 'Old', 'archive': true, 'members': [{'login': 'alice', 'role': 'manager'}]}],
-  'enterprise': {'id': 'e1', 'name': 'Wonderland', 'domain': 'localhost', 'account': 'wonder', 'plan': '2021', 'mivoto_type': 0,
+  'enterprise': {'id': '1', 'name': 'Wonderland', 'domain': 'localhost', 'account': 'wonder', 'plan': '2021', 'mivoto_type': 0,
     'storage_type': 'BLOCK STORAGE', 'settings': {'item_mails': {'default_limit': 3, 'max_limit': 10}, 'entire': {'with_sama': true},
       'share_link': {'enabled': true, 'create_share_link': true}}}
 }";

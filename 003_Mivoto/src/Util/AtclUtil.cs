@@ -306,7 +306,8 @@ namespace Mivoto.Util
                         };
 
                         form.Show();
-                        form.Disposed += (sender, args) => deferred.SetResult(System.Reactive.Unit.Default);
+                        // Disposed comes again when the using block disposes the closed form.
+                        form.Disposed += (sender, args) => deferred.TrySetResult(System.Reactive.Unit.Default);
 
                         using (onDisconnect.Register(() => form.Close()))
                         { await deferred.Task; }

@@ -15,6 +15,7 @@ namespace Mivoto.Util.CloudSync3
     {
         private readonly object _sync = new object();
         private readonly HashSet<string> _changes = new HashSet<string>(StringComparer.InvariantCultureIgnoreCase);
+        private readonly Dictionary<string, (DateTime, long)> _seen = new Dictionary<string, (DateTime, long)>();
         private readonly string _rootDir;
         private readonly TimeSpan _settle;
         private readonly Action<string> _onEachChange;
@@ -32,8 +33,18 @@ namespace Mivoto.Util.CloudSync3
                 IncludeSubdirectories = true,
                 NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.LastWrite | NotifyFilters.Size
             };
-            _watcher.Created += (sender, e) => Add(e.FullPath);
-            _watcher.Changed += (sender, e) => Add(e.FullPath);
+            _watcher.Created += (sender, e) =>
+            {
+                IsWritten(e.FullPath);
+                Add(e.FullPath);
+            };
+            _watcher.Changed += (sender, e) =>
+            {
+                if (IsWritten(e.FullPath))
+                {
+                    Add(e.FullPath);
+                }
+            };
             _watcher.Deleted += (sender, e) => Add(e.FullPath);
             _watcher.Renamed += (sender, e) =>
             {
@@ -49,6 +60,28 @@ namespace Mivoto.Util.CloudSync3
                     _settled.Dispose();
                 }
             });
+        }
+
+        /// <summary>
+        /// Whether a file's time or size differs from when it was last seen, as NotifyFilter asks.
+        /// Mono's watcher also reports other changes (attributes, extended attributes, where the
+        /// Cloud Files stand-in keeps a placeholder's state), and a folder's own changes, which
+        /// come anyway as its children's; those are not local changes.
+        /// </summary>
+        private bool IsWritten(string fullPath)
+        {
+            var file = new FileInfo(fullPath);
+            if (!file.Exists)
+            {
+                return !Directory.Exists(fullPath);
+            }
+            var now = (file.LastWriteTimeUtc, file.Length);
+            lock (_sync)
+            {
+                var written = !_seen.TryGetValue(fullPath, out var was) || was != now;
+                _seen[fullPath] = now;
+                return written;
+            }
         }
 
         private void Add(string fullPath)
