@@ -10,7 +10,7 @@ namespace UIParts
 	{
 		private readonly Label _title = new Label { Dock = DockStyle.Top, Height = 18 };
 		private readonly ProgressBar _progress = new ProgressBar { Dock = DockStyle.Top, Height = 12 };
-		private readonly Label _target = new Label { Dock = DockStyle.Top, Height = 18, AutoEllipsis = true };
+		private readonly Label _target = new Label { Text = "...", Dock = DockStyle.Top, Height = 18, AutoEllipsis = true };
 
 		protected SyncProgressControl(string title)
 		{

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reactive.Subjects;
 using System.Reflection;
 using System.Resources;
 using System.Windows.Forms;
@@ -10,6 +11,7 @@ using Mivoto.Forms;
 using Mivoto.Forms.Sparkle;
 using Mivoto.Models;
 using Mivoto.Usecases;
+using Mivoto.Util.CloudSyncStatus;
 using NetSparkleUpdater;
 using Xunit;
 using YamlDotNet.Serialization;
@@ -29,6 +31,10 @@ namespace Mivoto.Tests
             () => new BetaFeatureOptinForm(),
             () => new FileLinkResultForm { Result = new Libms2.Model.ItemMail { destinations = new[] { new Libms2.Model.Destination { identifier = "URL 1", access_key = "k1" } } }, Password = "p" },
             () => new ConfirmToUseMivotoSyncForm(),
+            () => new CloudSyncForm(new BehaviorSubject<IPrimaryCloudSyncStatus>(new Successful()), new BehaviorSubject<ISecondaryCloudSyncStatus>(null),
+                null, new Subject<Util.CloudSync.SynchronizeLog>(), null, TestServer.ClientOn(null)),
+            () => new ErrorDetailsForm(null, new GetCsvWriterUsecase(), new NavigateFileWithExplorerUsecase(),
+                new BehaviorSubject<IPrimaryCloudSyncStatus>(new Successful()), TestServer.ClientOn(null)),
             () => new NoDirectFileBinForm(),
             () => new SuggestPlanUpgradeForm(),
             () => new MountWayForm(),
