@@ -293,23 +293,21 @@ namespace Mivoto.Tests
                         var details = Application.OpenForms.OfType<ErrorDetailsForm>().Single();
                         Assert.Equal(new[] { Strings2.内部エラー }, Find<ListView>(details, "_report").Items.Cast<ListViewItem>().Select(i => i.Text));
 
-                        var csv = Path.Combine(_dir, "errors.csv");
-                        var saveToCsv = (ToolStripMenuItem)typeof(ErrorDetailsForm).GetField("_saveToCsv", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(details);
+                        // The user picks the test's folder in the save dialog (Mono's own) and saves.
+                        T Field<T>(string name) => (T)typeof(ErrorDetailsForm).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(details);
+                        Field<SaveFileDialog>("_saveCsvTo").InitialDirectory = _dir;
                         using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
                         {
-                            // Types the file's path into the save dialog (Mono's own) and saves.
                             timer.Tick += (s, e) =>
                             {
-                                foreach (var dialog in Application.OpenForms.Cast<Form>().Where(f => f != form && f != details).ToArray())
-                                {
-                                    All(dialog).OfType<ComboBox>().First(box => box.Text.EndsWith(".csv")).Text = csv;
-                                    All(dialog).OfType<Button>().Single(button => button.Text == "Save").PerformClick();
-                                }
+                                foreach (var save in Application.OpenForms.Cast<Form>().ToArray().SelectMany(All).OfType<Button>().Where(button => button.Text == "Save"))
+                                    save.PerformClick();
                             };
                             timer.Start();
                             // The saved file is then shown in Explorer, which is not here.
-                            Assert.Throws<Win32Exception>(() => saveToCsv.PerformClick());
+                            Assert.Throws<Win32Exception>(() => Field<ToolStripMenuItem>("_saveToCsv").PerformClick());
                         }
+                        var csv = Path.Combine(_dir, "同期エラーリスト.csv");
                         var lines = File.ReadAllLines(csv);
                         Assert.Equal("\"FileName\",\"Action\",\"ErrorSummary\",\"Resolution\",\"Exception\"", lines[0]);
                         Assert.StartsWith($"\"{Strings2.内部エラー}\",\"{Strings2.同期}\",\"", lines[1]);
