@@ -186,22 +186,32 @@ namespace Mivoto.Tests
                 });
         }
 
+        /// <summary>
+        /// alice's engine on the test's root, after its first pass and a full one that made these
+        /// files (path, content) of the service placeholders.
+        /// </summary>
+        private async Task<(Autofac.IContainer, SyncEngine3, CancellationTokenSource)> StartAsync(TestServer server, params (string, string)[] files)
+        {
+            foreach (var (rel, text) in files)
+                File.WriteAllText(Path.Combine(server.DataDir, rel), text);
+            var c = Join(server.LogIn("alice", "s3cret"));
+            var session = new CancellationTokenSource();
+            var engine = c.Resolve<SyncEngine3>();
+            await engine.ActivateAsync(session.Token);
+            Until(() => _passes > 0, "the first pass");
+            engine.TriggerFullSync();
+            Until(() => files.All(file => InfoOf(engine, Local(file.Item1.Split('/'))) != null), "the placeholders");
+            return (c, engine, session);
+        }
+
         [Fact]
         public async Task OpeningAPlaceholderFillsItAndNewAndChangedFilesGoToTheServer()
         {
             using (var server = new TestServer())
             {
-                File.WriteAllText(Path.Combine(server.DataDir, "Alpha", "a.txt"), "hello");
-                var client = server.LogIn("alice", "s3cret");
-                using (var c = Join(client))
+                var (c, engine, session) = await StartAsync(server, ("Alpha/a.txt", "hello"));
+                using (c)
                 {
-                    var session = new CancellationTokenSource();
-                    var engine = c.Resolve<SyncEngine3>();
-                    await engine.ActivateAsync(session.Token);
-                    Until(() => _passes > 0, "the first pass");
-                    engine.TriggerFullSync();
-                    Until(() => InfoOf(engine, Local("Alpha", "a.txt")) != null, "the file's placeholder");
-
                     CloudFilter.Open(Local("Alpha", "a.txt"));
                     Assert.Equal("hello", File.ReadAllText(Local("Alpha", "a.txt")));
 
@@ -223,19 +233,9 @@ namespace Mivoto.Tests
         {
             using (var server = new TestServer())
             {
-                File.WriteAllText(Path.Combine(server.DataDir, "Alpha", "old.txt"), "o");
-                File.WriteAllText(Path.Combine(server.DataDir, "Alpha", "gone.txt"), "g");
-                File.WriteAllText(Path.Combine(server.DataDir, "Beta", "keep.txt"), "k");
-                var client = server.LogIn("alice", "s3cret");
-                using (var c = Join(client))
+                var (c, engine, session) = await StartAsync(server, ("Alpha/old.txt", "o"), ("Alpha/gone.txt", "g"), ("Beta/keep.txt", "k"));
+                using (c)
                 {
-                    var session = new CancellationTokenSource();
-                    var engine = c.Resolve<SyncEngine3>();
-                    await engine.ActivateAsync(session.Token);
-                    Until(() => _passes > 0, "the first pass");
-                    engine.TriggerFullSync();
-                    Until(() => InfoOf(engine, Local("Beta", "keep.txt")) != null && InfoOf(engine, Local("Alpha", "gone.txt")) != null, "the placeholders");
-
                     CloudFilter.Rename(Local("Alpha", "old.txt"), Local("Alpha", "new name.txt"));
                     Assert.Equal("o", ServerText(server, "Alpha/new name.txt"));
                     Assert.Null(ServerText(server, "Alpha/old.txt"));
