@@ -60,6 +60,16 @@
 //          GET  /enterprises/{id}/groups     the team's groups (server.json "groups")
 //          GET  /users/{id}/avatar           .avatars/users/<login>.png, else 404
 //          GET  /groups/{id}/icon            .avatars/groups/<id>.png, else 404
+//          WebApi.Sync.cs (403 {code: forbidden} where the role does not allow the change):
+//          GET  /folders/{id}/items          a page of the folder's items (?offset, ?limit)
+//          GET  /events/latest               the newest event the user may see ([] or [one])
+//          GET  /events                      the events after ?after (an action_id), oldest first
+//          DELETE /files/{id}, /folders/{id} delete (event "trash")
+//          PUT  /files/{id}, /folders/{id}   rename {name} or move {parent: {id}} (event "rename"/"move")
+//          POST /files/{id}/multipart_modify {size} -> {s3key}; .../{key}/parts/{n} -> {url};
+//               .../{key}/finish {etags} -> the item with the new content (event "modify");
+//               DELETE .../{key} drops the upload
+//          PUT  /multipart/{key}/{n}         a part's bytes (no token; Content-MD5) -> ETag
 using System;
 using System.Threading;
 
