@@ -632,7 +632,7 @@ namespace Mivoto
             catch (Exception ex)
             {
                 // Every failure path returns the form to the Default state of its current mode.
-                if (ex is UserCancelException)
+                if (ex is MivotoClient.UserCancelException)
                 {
                     changeState(State.Default);
                 }

@@ -450,7 +450,7 @@ namespace Mivoto
                 Logger.Info("ファイル便の送信が成功しました。");
                 Close();
             }
-            catch (Exception exp) when (exp is UserCancelException)
+            catch (Exception exp) when (ExceptionDecomposer.TryDecompose(exp) is MivotoClient.UserCancelException)
             {
                 SetUIMode(UIMode.Default);
             }
@@ -508,7 +508,7 @@ namespace Mivoto
             });
             // Cancellation is signalled by throwing out of the progress callback. The UI update
             // above still runs for that last report. cancelPending is only set by FormClosing.
-            if (cancelPending) throw new UserCancelException();
+            if (cancelPending) throw new MivotoClient.UserCancelException();
         }
 
         private class UserCancelException : Exception { }

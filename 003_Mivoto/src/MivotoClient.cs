@@ -272,6 +272,15 @@ namespace Mivoto
         }
 
         /// <summary>
+        /// CallAsync for the callers that wait: its error comes as it is, not in an
+        /// AggregateException.
+        /// </summary>
+        private T Call<T>(BaseRequest request)
+        {
+            return CallAsync<T>(request).GetAwaiter().GetResult();
+        }
+
+        /// <summary>
         /// An image the service answers (a thumbnail, an avatar, a group icon); null when it has
         /// none (404).
         /// </summary>
