@@ -26,6 +26,12 @@ namespace MivotoServer
 
         [JsonProperty("members")]
         public List<Member> Members { get; set; } = new List<Member>();
+
+        /// <summary>
+        /// The properties its items may carry: {id, type (string, integer, date, text), name}.
+        /// </summary>
+        [JsonProperty("properties")]
+        public List<JObject> Properties { get; set; } = new List<JObject>();
     }
 
     /// <summary>
@@ -183,6 +189,7 @@ namespace MivotoServer
         public static JObject UserJson(User u) => new JObject
         {
             ["id"] = u.Id, ["login"] = u.Login, ["email"] = u.Email, ["name"] = u.Name, ["role"] = u.Role,
+            ["family_name"] = u.FamilyName, ["first_name"] = u.FirstName, ["group_id"] = u.GroupId, ["post"] = u.Post,
         };
 
         /// <summary>

@@ -29,6 +29,23 @@
 //          GET  /enterprises/{id}            the team with its settings (afps_url: the AFP part)
 //          POST /users/devices               request access for this device (a new digest)
 //          GET  /users/devices/auth_url      answers once the device is permitted, else 401 {code}
+//          WebApi.Send.cs:
+//          POST /item_mails                  mail items, or make share links (share_link), checked
+//                                            by the team's item_mails rules; 400 {code} (e.g.
+//                                            invalid_destinations_error, too_late_expires_at_error)
+//          PUT  /item_mails/{id}             change one: password, expiry, destinations (an id
+//                                            keeps its link)
+//          POST /direct_item_mails           multipart: item_mail (JSON), via, files[]; the files
+//                                            are kept with the mail under .mivoto/item_mails/
+//          GET  /addresses                   the user's address book (server.json users[].addresses)
+//          GET  /users, /users/{id}          the team's users; GET /groups[?group_id=] its groups
+//          GET  /{files|folders}/{id}        an item with item_collection, tags, properties (of its
+//                                            project), property_values and uploader
+//          GET  /{files|folders}/{id}/permissions  the user's rights on it (by role)
+//          PATCH /{files|folders}/{id}       {tags}: the item's tags (.mivoto/metadata.json)
+//          POST /{files|folders}/{id}/property_values, PUT|DELETE /property_values/{id}
+//          GET  /files/{id}/thumbnail        a png of an image file (max_width, max_height,
+//                                            pixel_ratio), else 404
 using System;
 using System.Threading;
 

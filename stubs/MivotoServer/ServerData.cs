@@ -27,6 +27,12 @@ namespace MivotoServer
         public JObject Enterprise { get; set; } = new JObject();
 
         /// <summary>
+        /// The team's groups: {id, name, common_name}; a user's group_id names one.
+        /// </summary>
+        [JsonProperty("groups")]
+        public JArray Groups { get; set; } = new JArray();
+
+        /// <summary>
         /// Seconds an access token lives. The client refreshes it within 10 minutes of its expiry,
         /// so a value under 600 makes it refresh before every call.
         /// </summary>
@@ -71,5 +77,23 @@ namespace MivotoServer
         /// </summary>
         [JsonProperty("onetime")]
         public string Onetime { get; set; }
+
+        [JsonProperty("family_name")]
+        public string FamilyName { get; set; }
+
+        [JsonProperty("first_name")]
+        public string FirstName { get; set; }
+
+        [JsonProperty("group_id")]
+        public string GroupId { get; set; }
+
+        [JsonProperty("post")]
+        public string Post { get; set; }
+
+        /// <summary>
+        /// The user's address book: {company, department, post, email, family_name, first_name}.
+        /// </summary>
+        [JsonProperty("addresses")]
+        public JArray Addresses { get; set; } = new JArray();
     }
 }

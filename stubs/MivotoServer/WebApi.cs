@@ -155,6 +155,8 @@ namespace MivotoServer
                     Handler = m,
                     Path = new Regex("^" + Regex.Replace(a.Path, @"\{(\w+)\}", "(?<$1>[^/]+)") + "$"),
                 }))
+                // A plain segment wins over a {name}: /users/me before /users/{id}.
+                .OrderBy(r => r.Attr.Path.Count(c => c == '{'))
                 .ToList();
         }
 

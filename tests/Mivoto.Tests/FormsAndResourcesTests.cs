@@ -5,11 +5,15 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Resources;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Mivoto.Forms;
 using Mivoto.Forms.Sparkle;
 using Mivoto.Models;
+using Mivoto.ThumbnailUt;
 using Mivoto.Usecases;
+using Mivoto.Util;
 using NetSparkleUpdater;
 using Xunit;
 using YamlDotNet.Serialization;
@@ -43,7 +47,21 @@ namespace Mivoto.Tests
             () => new VersionIsSkippedByUserRequestForm(),
             () => new VersionIsUpToDateForm(),
             () => new LoginForm(null, TestServer.Airbrake, TestServer.ClientOn(null)),
+            () => SignedIn(client => new FileSendForm(null, client, new ThumbnailResolver(), TestServer.Airbrake,
+                new RunOnUIThread(SynchronizationContext.Current), client.GetEnterpriseAsync, null)),
+            () => SignedIn(client => new AddrForm(null, client)),
+            () => SignedIn(client => new FileLinkForm(null, client, TestServer.Airbrake, client.GetEnterpriseAsync, null)),
+            () => SignedIn(client => new MetadataForm(TestServer.Airbrake, new InlineDateTimeUtils(), client, new ThumbnailResolver(), null, client)),
         };
+
+        /// <summary>A form of a signed-in session, on a stand-in of its own that ends with the form.</summary>
+        static Form SignedIn(Func<MivotoClient, Form> newForm)
+        {
+            var server = new TestServer();
+            var form = newForm(Task.Run(() => server.LogIn("alice", "s3cret")).Result);
+            form.FormClosed += (s, e) => server.Dispose();
+            return form;
+        }
 
         static readonly RunOnItsThreadUsecase RunOnItsThread = form => action => form.Invoke(action);
 
