@@ -168,6 +168,10 @@ namespace Mivoto
             this.table.Controls.Add(this.downloadLimitLabel, 0, 0);
             this.table.Controls.Add(this.linkNameLabel, 1, 0);
             this.table.Name = "table";
+            // The header row and the last row, before which the link rows go (kept here: Mono
+            // cannot apply a resx's LayoutSettings).
+            this.table.RowStyles.Add(new System.Windows.Forms.RowStyle());
+            this.table.RowStyles.Add(new System.Windows.Forms.RowStyle());
             // 
             // downloadLimitLabel
             // 

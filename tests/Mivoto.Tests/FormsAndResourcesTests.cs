@@ -50,7 +50,7 @@ namespace Mivoto.Tests
             () => SignedIn(client => new FileSendForm(null, client, new ThumbnailResolver(), TestServer.Airbrake,
                 new RunOnUIThread(SynchronizationContext.Current), client.GetEnterpriseAsync, null)),
             () => SignedIn(client => new AddrForm(null, client)),
-            () => SignedIn(client => new FileLinkForm(null, client, TestServer.Airbrake, client.GetEnterpriseAsync, null)),
+            () => SignedIn(client => new FileLinkForm(null, client, TestServer.Airbrake, client.GetEnterpriseAsync, null) { Files = new[] { typeof(SendTests).Assembly.Location } }),
             () => SignedIn(client => new MetadataForm(TestServer.Airbrake, new InlineDateTimeUtils(), client, new ThumbnailResolver(), null, client)),
         };
 
@@ -75,6 +75,7 @@ namespace Mivoto.Tests
                 {
                     form.Show();
                     Application.DoEvents();
+                    Assert.False(form.IsDisposed, form.Name + " closed as it opened (an error in its Load)");
                     Assert.False(string.IsNullOrEmpty(form.Text), form.Name);
                     Assert.NotNull(form.Icon);
                     foreach (var c in new[] { form }.Concat(All(form)))

@@ -159,11 +159,19 @@ namespace Mivoto.Tests
             {
                 Assert.True(DateTime.Now < until, "Timed out waiting: " + what);
                 Application.DoEvents();
-                if (SynchronizationContext.Current is UiContext ui)
-                    while (ui.Posted.TryDequeue(out var posted))
-                        posted();
+                RunPosted();
                 Thread.Sleep(10);
             }
+        }
+
+        /// <summary>
+        /// Runs what was posted to the UI thread (a modal dialog's loop does not).
+        /// </summary>
+        public static void RunPosted()
+        {
+            if (SynchronizationContext.Current is UiContext ui)
+                while (ui.Posted.TryDequeue(out var posted))
+                    posted();
         }
 
         /// <summary>
