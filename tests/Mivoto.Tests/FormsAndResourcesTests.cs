@@ -70,24 +70,28 @@ namespace Mivoto.Tests
         [Fact]
         public void EveryFormOpensWithItsTextsAndNoControlCoversAnother()
         {
-            foreach (var newForm in NewForms())
-                using (var form = newForm())
-                {
-                    form.Show();
-                    Application.DoEvents();
-                    Assert.False(form.IsDisposed, form.Name + " closed as it opened (an error in its Load)");
-                    Assert.False(string.IsNullOrEmpty(form.Text), form.Name);
-                    Assert.NotNull(form.Icon);
-                    foreach (var c in new[] { form }.Concat(All(form)))
+            // On a UI thread of the tests' own: what the forms' workers post back stays there.
+            TestServer.OnUiThread(() =>
+            {
+                foreach (var newForm in NewForms())
+                    using (var form = newForm())
                     {
-                        if ((c is ButtonBase b && b.Image == null) || (c is Label l && l.BorderStyle == BorderStyle.None))
-                            Assert.False(string.IsNullOrEmpty(c.Text), form.Name + "." + c.Name);
-                        var shown = c.Controls.Cast<Control>().Where(k => k.Visible && k.Dock == DockStyle.None).ToArray();
-                        foreach (var a in shown)
-                            Assert.DoesNotContain(shown, o => o != a && o.Bounds.IntersectsWith(a.Bounds));
+                        form.Show();
+                        Application.DoEvents();
+                        Assert.False(form.IsDisposed, form.Name + " closed as it opened (an error in its Load)");
+                        Assert.False(string.IsNullOrEmpty(form.Text), form.Name);
+                        Assert.NotNull(form.Icon);
+                        foreach (var c in new[] { form }.Concat(All(form)))
+                        {
+                            if ((c is ButtonBase b && b.Image == null) || (c is Label l && l.BorderStyle == BorderStyle.None))
+                                Assert.False(string.IsNullOrEmpty(c.Text), form.Name + "." + c.Name);
+                            var shown = c.Controls.Cast<Control>().Where(k => k.Visible && k.Dock == DockStyle.None).ToArray();
+                            foreach (var a in shown)
+                                Assert.DoesNotContain(shown, o => o != a && o.Bounds.IntersectsWith(a.Bounds));
+                        }
+                        form.Close();
                     }
-                    form.Close();
-                }
+            });
         }
 
         [Fact]

@@ -24,12 +24,10 @@ namespace Mivoto.Tests
     public class SendTests
     {
         /// <summary>
-        /// The team's mail templates, alice's address book, her group (with bob), and Alpha's
-        /// properties.
+        /// alice's address book, her group (with bob), and Alpha's properties.
         /// </summary>
         static void Data(JObject data)
         {
-            data["enterprise"]["settings"]["templates"] = JObject.Parse("{item_mail_title: 'Files', item_mail_message: 'Hello\\nHere they are.'}");
             data["users"][0]["addresses"] = JArray.Parse("[{email: 'carol@example.com', family_name: 'Carol', company: 'Acme'}, {email: 'dave@example.org', family_name: 'Dave', company: 'Globex'}]");
             data["users"][0]["group_id"] = data["users"][1]["group_id"] = "g1";
             data["groups"] = JArray.Parse("[{id: 'g1', name: 'sales', common_name: 'Sales'}]");

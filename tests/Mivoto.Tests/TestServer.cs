@@ -39,6 +39,7 @@ namespace Mivoto.Tests
     {'name': 'Old', 'archive': true, 'members': [{'login': 'alice', 'role': 'manager'}]}],
   'enterprise': {'id': 'e1', 'name': 'Wonderland', 'domain': 'localhost', 'account': 'wonder', 'plan': '2021', 'mivoto_type': 0,
     'storage_type': 'BLOCK STORAGE', 'settings': {'item_mails': {'default_limit': 3, 'max_limit': 10}, 'entire': {'with_sama': true},
+      'templates': {'item_mail_title': 'Files', 'item_mail_message': 'Hello\nHere they are.'},
       'share_link': {'enabled': true, 'create_share_link': true}}}
 }";
 
@@ -118,15 +119,39 @@ namespace Mivoto.Tests
         }
 
         /// <summary>
-        /// What is posted to the UI thread runs there when PumpUntil pumps. (Mono's WinForms
-        /// context posts to the first thread that made one, so each test's thread has this one
-        /// and the controls do not install theirs.)
+        /// What is posted to the UI thread runs there when PumpUntil pumps; what is sent from
+        /// another thread too, the sender waiting for it. (Mono's WinForms context posts to the
+        /// first thread that made one, so each test's thread has this one and the controls do not
+        /// install theirs.)
         /// </summary>
         private sealed class UiContext : SynchronizationContext
         {
             internal readonly ConcurrentQueue<Action> Posted = new ConcurrentQueue<Action>();
+            private readonly Thread ui = Thread.CurrentThread;
 
             public override void Post(SendOrPostCallback d, object state) => Posted.Enqueue(() => d(state));
+
+            public override void Send(SendOrPostCallback d, object state)
+            {
+                if (Thread.CurrentThread == ui)
+                {
+                    d(state);
+                    return;
+                }
+                Exception error = null;
+                using (var done = new ManualResetEventSlim())
+                {
+                    Posted.Enqueue(() =>
+                    {
+                        try { d(state); }
+                        catch (Exception e) { error = e; }
+                        finally { done.Set(); }
+                    });
+                    if (!done.Wait(TimeSpan.FromSeconds(60)))
+                        throw new TimeoutException("The UI thread did not run what was sent to it");
+                }
+                if (error != null) throw error;
+            }
         }
 
         /// <summary>
