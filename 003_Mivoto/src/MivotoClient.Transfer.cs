@@ -25,7 +25,7 @@ namespace Mivoto
     /// session's token.
     /// </summary>
     public partial class MivotoClient : IUploadWebApi, IDownloadWebApi, IDownloadWebApi2, ISha1HashLowerTextApi,
-        IGetFolderNodesByIdApi, IGetFileInfo2Api
+        IGetFolderNodesByIdApi
     {
         /// <summary>
         /// The folders and files in a folder (MyFolderId for the user's own, ProjectListId for the
@@ -34,15 +34,6 @@ namespace Mivoto
         public Task<FolderNode[]> GetFolderNodesById(string id)
         {
             return CallAsync<FolderNode[]>(new BaseRequest("/folders/{id}/nodes").Path("id", Utenc.UrlEncode(id)));
-        }
-
-        /// <summary>
-        /// The file or folder, a folder with its entries.
-        /// </summary>
-        public Item GetFileInfo2(bool isFolder, string ffid)
-        {
-            return macCli.GetJsonResponse<Item>(new BaseRequest("/{type}/{id}").Path("type", isFolder ? "folders" : "files")
-                .Path("id", Utenc.UrlEncode(ffid)).JsonModelForHttpError(typeof(ErrorModel), ErrorStatuses));
         }
 
         public Task<Item> CreateFolderAsync(string name, string parent_id, CancellationToken token = default(CancellationToken))

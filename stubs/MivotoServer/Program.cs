@@ -37,7 +37,6 @@
 //          role's right, can_upload or can_download):
 //          GET  /folders/{id}/nodes          the folders and files in it ("projects": the user's
 //                                            projects), with my_role and my_permissions
-//          GET  /files/{id}, /folders/{id}   the item; a folder with item_collection {entries}
 //          POST /folders                     {name, parent:{id}}: a new folder (one of that name
 //                                            already there is the answer)
 //          GET  /items/knock                 ?name&size&knock_id: room for the file in the folder's
@@ -70,6 +69,23 @@
 //               .../{key}/finish {etags} -> the item with the new content (event "modify");
 //               DELETE .../{key} drops the upload
 //          PUT  /multipart/{key}/{n}         a part's bytes (no token; Content-MD5) -> ETag
+//          WebApi.Send.cs:
+//          POST /item_mails                  mail items, or make share links (share_link), checked
+//                                            by the team's item_mails rules; 400 {code} (e.g.
+//                                            invalid_destinations_error, too_late_expires_at_error)
+//          PUT  /item_mails/{id}             change one: password, expiry, destinations (an id
+//                                            keeps its link)
+//          POST /direct_item_mails           multipart: item_mail (JSON), via, files[]; the files
+//                                            are kept with the mail under .mivoto/item_mails/
+//          GET  /addresses                   the user's address book (server.json users[].addresses)
+//          GET  /users/{id}                  one of the team's users
+//          GET  /{files|folders}/{id}        an item with item_collection, tags, properties (of its
+//                                            project), property_values and uploader
+//          GET  /{files|folders}/{id}/permissions  the user's rights on it (by role)
+//          PATCH /{files|folders}/{id}       {tags}: the item's tags (.mivoto/metadata.json)
+//          POST /{files|folders}/{id}/property_values, PUT|DELETE /property_values/{id}
+//          GET  /files/{id}/thumbnail        a png of an image file (max_width, max_height,
+//                                            pixel_ratio), else 404
 using System;
 using System.Threading;
 

@@ -78,7 +78,22 @@ namespace MivotoServer
         [JsonProperty("onetime")]
         public string Onetime { get; set; }
 
+        [JsonProperty("family_name")]
+        public string FamilyName { get; set; }
+
+        [JsonProperty("first_name")]
+        public string FirstName { get; set; }
+
         [JsonProperty("group_id")]
         public string GroupId { get; set; }
+
+        [JsonProperty("post")]
+        public string Post { get; set; }
+
+        /// <summary>
+        /// The user's address book: {company, department, post, email, family_name, first_name}.
+        /// </summary>
+        [JsonProperty("addresses")]
+        public JArray Addresses { get; set; } = new JArray();
     }
 }

@@ -70,20 +70,6 @@ namespace MivotoServer
             });
         }
 
-        [Route("GET", "/files/{id}")]
-        [Route("GET", "/folders/{id}")]
-        private object GetItem(Request r)
-        {
-            var rel = ItemRel(r, r.Params["id"], r.Path.StartsWith("/folders/"), "can_preview");
-            var item = ItemJson(r, rel);
-            if (Directory.Exists(Full(rel)))
-            {
-                var entries = ChildRels(rel).Select(child => ItemJson(r, child)).ToArray();
-                item["item_collection"] = new JObject { ["total_count"] = entries.Length, ["entries"] = new JArray(entries) };
-            }
-            return item;
-        }
-
         /// <summary>
         /// A folder of that name already there is the answer; a file of that name gives 409.
         /// </summary>

@@ -6,14 +6,18 @@ using System.Linq;
 using System.Reactive.Subjects;
 using System.Reflection;
 using System.Resources;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Autofac;
 using LiteDB;
 using Mivoto.Forms;
 using Mivoto.Forms.Sparkle;
 using Mivoto.Models;
+using Mivoto.ThumbnailUt;
 using Mivoto.Usecases;
 using Mivoto.Util.CloudSyncStatus;
+using Mivoto.Util;
 using NetSparkleUpdater;
 using Xunit;
 using YamlDotNet.Serialization;
@@ -62,8 +66,22 @@ namespace Mivoto.Tests
             () => new Storm.StormLocalUploaderForm(Thumbnails(), TestServer.ClientOn(null), new[] { "a.txt" }, TestServer.Airbrake, null),
             () => new Storm.StormMultiUploadForm(TestServer.ClientOn(null), null, new Util.Resume.UpJobManager(null, null), new Util.FileThumbnailOf(), null, new Util.OnBeforeUnload()),
             () => new Storm.StormMultiDownloadForm(TestServer.ClientOn(null), null, new Util.Resume.DownloadJobManager(null, null), new Util.FileThumbnailOf(), null, new Util.OnBeforeUnload()),
-            () => new MountForm(new Autofac.ContainerBuilder().Build(), TestServer.Airbrake, TestServer.ClientOn(null), new AvatarResolver(), () => new AboutForm()),
+            () => SignedIn(client => new MountForm(new ContainerBuilder().Build(), TestServer.Airbrake, client, new AvatarResolver(), () => new AboutForm())),
+            () => SignedIn(client => new FileSendForm(null, client, new ThumbnailResolver(), TestServer.Airbrake,
+                new RunOnUIThread(SynchronizationContext.Current), client.GetEnterpriseAsync, null)),
+            () => SignedIn(client => new AddrForm(null, client)),
+            () => SignedIn(client => new FileLinkForm(null, client, TestServer.Airbrake, client.GetEnterpriseAsync, null) { Files = new[] { typeof(SendTests).Assembly.Location } }),
+            () => SignedIn(client => new MetadataForm(TestServer.Airbrake, new InlineDateTimeUtils(), client, new ThumbnailResolver(), null, client)),
         };
+
+        /// <summary>A form of a signed-in session, on a stand-in of its own that ends with the form.</summary>
+        static Form SignedIn(Func<MivotoClient, Form> newForm)
+        {
+            var server = new TestServer();
+            var form = newForm(Task.Run(() => server.LogIn("alice", "s3cret")).Result);
+            form.FormClosed += (s, e) => server.Dispose();
+            return form;
+        }
 
         static IContainer Thumbnails()
         {
@@ -79,23 +97,31 @@ namespace Mivoto.Tests
         [Fact]
         public void EveryFormOpensWithItsTextsAndNoControlCoversAnother()
         {
-            foreach (var newForm in NewForms())
-                using (var form = newForm())
-                {
-                    form.Show();
-                    Application.DoEvents();
-                    Assert.False(string.IsNullOrEmpty(form.Text), form.Name);
-                    Assert.NotNull(form.Icon);
-                    foreach (var c in new[] { form }.Concat(All(form)))
+            // On a UI thread of the tests' own: what the forms' workers post back stays there.
+            TestServer.OnUiThread(() =>
+            {
+                foreach (var newForm in NewForms())
+                    using (var form = newForm())
                     {
-                        if ((c is ButtonBase b && b.Image == null) || (c is Label l && l.BorderStyle == BorderStyle.None))
-                            Assert.False(string.IsNullOrEmpty(c.Text), form.Name + "." + c.Name);
-                        var shown = c.Controls.Cast<Control>().Where(k => k.Visible && k.Dock == DockStyle.None).ToArray();
-                        foreach (var a in shown)
-                            Assert.DoesNotContain(shown, o => o != a && o.Bounds.IntersectsWith(a.Bounds));
+                        // The texts as the resources give them, before the form's own code sets any
+                        // (a bound control's text comes from its data).
+                        Assert.False(string.IsNullOrEmpty(form.Text), form.Name);
+                        foreach (var c in new[] { form }.Concat(All(form)).Where(k => k.DataBindings.Count == 0))
+                            if ((c is ButtonBase b && b.Image == null) || (c is Label l && l.BorderStyle == BorderStyle.None))
+                                Assert.False(string.IsNullOrEmpty(c.Text), form.Name + "." + c.Name);
+                        form.Show();
+                        Application.DoEvents();
+                        Assert.False(form.IsDisposed, form.Name + " closed as it opened (an error in its Load)");
+                        Assert.NotNull(form.Icon);
+                        foreach (var c in new[] { form }.Concat(All(form)))
+                        {
+                            var shown = c.Controls.Cast<Control>().Where(k => k.Visible && k.Dock == DockStyle.None).ToArray();
+                            foreach (var a in shown)
+                                Assert.DoesNotContain(shown, o => o != a && o.Bounds.IntersectsWith(a.Bounds));
+                        }
+                        form.Close();
                     }
-                    form.Close();
-                }
+            });
         }
 
         [Fact]
