@@ -5,6 +5,7 @@ using System.Reactive.Disposables;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
+using Autofac;
 using Mivoto.Exceptions;
 using Mivoto.Interfaces;
 using Mivoto.Properties;
@@ -68,10 +69,19 @@ namespace Mivoto
         /// </summary>
         private string connPassword;
 
+        /// <summary>
+        /// Where the session's events are raised (the context of the Conn2Mivoto call).
+        /// </summary>
+        private SynchronizationContext sessionUi;
+
+        private readonly IComponentContext container;
+
         public MivotoClient(MacCli macCli, CliCnf cliCnf, CliTok cliTok, CliTokUtil cliTokUtil,
             ProvideHostDataRepository hostData, VerifyEnterpriseFeatureUsecase verifyEnterpriseFeature,
-            Sharpbrake.Client.AirbrakeNotifier airbrake, Dokannp3Remote dokannp3Remote, MivotoEndPointServer endPointServer)
+            Sharpbrake.Client.AirbrakeNotifier airbrake, Dokannp3Remote dokannp3Remote, MivotoEndPointServer endPointServer,
+            IComponentContext container = null)
         {
+            this.container = container;
             this.macCli = macCli;
             this.cliCnf = cliCnf;
             this.cliTok = cliTok;
@@ -164,7 +174,7 @@ namespace Mivoto
         /// </summary>
         public void Conn2Mivoto(ConnInfo connInfo)
         {
-            var ui = SynchronizationContext.Current;
+            var ui = sessionUi = SynchronizationContext.Current;
             Task.Run(async () =>
             {
                 try
@@ -257,6 +267,23 @@ namespace Mivoto
                 raise();
             else
                 ui.Post(_ => raise(), null);
+        }
+
+        /// <summary>
+        /// Ends the session (a logout, or the session lost: reason): no more refresh, and no token
+        /// kept for the next start. LastConnError keeps the reason; MivotoDisconn tells the windows
+        /// and the engines.
+        /// </summary>
+        public void Disconn(Exception reason = null)
+        {
+            refreshTimer.Change(Timeout.Infinite, Timeout.Infinite);
+            if (!LoggedIn)
+                return;
+            LoggedIn = Ready = false;
+            LastConnError = reason;
+            cliTok.Clear();
+            cliTokUtil.Save(Host, Login);
+            Raise(sessionUi, () => MivotoDisconn?.Invoke(this, EventArgs.Empty));
         }
 
         /// <summary>
@@ -375,6 +402,9 @@ namespace Mivoto
             catch (Exception e)
             {
                 Log.Warn(e, "Refreshing the token failed");
+                // Refused by the service, not only unreachable: the session is over.
+                if (!(e is CommException) || (e.InnerException as System.Net.WebException)?.Response != null)
+                    Disconn(e);
             }
         }
 

@@ -83,6 +83,11 @@ namespace Mivoto {
         internal static string StormNotifyUploadResumeFailed => ResourceManager.GetString("StormNotifyUploadResumeFailed", Culture);
         internal static string StormUploadNeedsThisDomain => ResourceManager.GetString("StormUploadNeedsThisDomain", Culture);
         internal static string StormUploadNeedsThisUserLogin => ResourceManager.GetString("StormUploadNeedsThisUserLogin", Culture);
+        internal static string TrayCloudSyncStatus => ResourceManager.GetString("TrayCloudSyncStatus", Culture);
+        internal static string TrayExit => ResourceManager.GetString("TrayExit", Culture);
+        internal static string TrayLogin => ResourceManager.GetString("TrayLogin", Culture);
+        internal static string TrayLogout => ResourceManager.GetString("TrayLogout", Culture);
+        internal static string TraySyncRoot => ResourceManager.GetString("TraySyncRoot", Culture);
         internal static string ZipLogFailed => ResourceManager.GetString("ZipLogFailed", Culture);
         internal static string address_book_tableview_column_department => ResourceManager.GetString("address_book_tableview_column_department", Culture);
         internal static string address_book_tableview_column_family_name => ResourceManager.GetString("address_book_tableview_column_family_name", Culture);

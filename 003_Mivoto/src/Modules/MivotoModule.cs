@@ -271,7 +271,7 @@ namespace Mivoto.Modules
 
             // Actions for a disposed or disposing form are dropped silently. Invoke blocks until
             // the UI thread has run the action.
-            builder.RegisterInstance(new RunOnItsThreadUsecase((form) => { return (Action<Action> action) => {
+            builder.RegisterInstance(new RunOnItsThreadUsecase((form) => { return (Action action) => {
                 if (form.IsDisposed || form.Disposing)
                     return;
                 if (form.InvokeRequired)

@@ -32,6 +32,13 @@ namespace Mivoto.Properties {
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:8080/appcast.xml")]
         public string AppcastUrl => (string)this["AppcastUrl"];
+        /// <summary>
+        /// Where the program serves its local services (search, STORM links, shell verbs), on this
+        /// machine.
+        /// </summary>
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("net.tcp://127.0.0.1:8549/Mivoto")]
+        public string LocalServiceUrl => (string)this["LocalServiceUrl"];
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("False")]
         public bool RecordLog { get => (bool)this["RecordLog"]; set => this["RecordLog"] = value; }

@@ -472,8 +472,10 @@ namespace Mivoto.Util
 
         public static string Windows_OSPlatform_OSVersion()
         {
+            // Where there is no kernel32.dll (Mono off Windows), the system's own version.
+            var kernel32 = Path.Combine(Environment.SystemDirectory, "kernel32.dll");
             return
-                $"Windows {(Environment.Is64BitOperatingSystem ? "64" : "32")}bit {FileVersionInfo.GetVersionInfo(Path.Combine(Environment.SystemDirectory, "kernel32.dll")).FileVersion}";
+                $"Windows {(Environment.Is64BitOperatingSystem ? "64" : "32")}bit {(File.Exists(kernel32) ? FileVersionInfo.GetVersionInfo(kernel32).FileVersion : Environment.OSVersion.Version.ToString())}";
         }
 
         private static string Configuration()

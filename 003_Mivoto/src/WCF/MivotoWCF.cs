@@ -22,7 +22,7 @@ namespace Mivoto.WCF
         ConcurrencyMode = ConcurrencyMode.Multiple,
         UseSynchronizationContext = false)]
     public class LocalService :
-        ISearchService, IStormService, IShellActionService
+        ILocalService
     {
 
         /// <summary>
