@@ -44,6 +44,8 @@ namespace Mivoto.Tests
             () => new NoDirectFileBinForm(),
             () => new SuggestPlanUpgradeForm(),
             () => new MountWayForm(),
+            () => new TrayForm(new MivotoProcessManager(null, TestServer.ClientOn(null), null, null, null, null),
+                new Subject<Util.CloudSync.Helpers.OpenCloudSyncStatus>(), new Subject<Util.CloudSync.Helpers.OpenSyncRoot>()),
             () => new Util.Resume2.FolderForm(new Util.Resume2.FolderForm.Param { upFiles = new[] { new Util.Resume2.UpFile { FilePath = "a.txt", FileSize = 3 } } }, new Util.FileThumbnailOf()),
             () => new Util.Resume2.DL.DownFolderForm(new Util.Resume2.DL.DownFolderForm.Param { upFiles = new[] { new Util.Resume2.DL.DownFile { DownloadTo = "a.txt", FileSize = 3 } } }, new Util.FileThumbnailOf()),
             () => { Directory.CreateDirectory(Properties.Settings.Default.LogDirPath); return new LogCollectorForm(); },
