@@ -1,5 +1,6 @@
-using System.IO;
+using System;
 using System.Linq;
+using DokanNet;
 using Libms2.Model;
 
 namespace Mivoto
@@ -31,28 +32,39 @@ namespace Mivoto
         public bool CanMount => Mounter != null && Mounter.ConnectAllowed;
 
         /// <summary>
-        /// The item's path on the drive of its mount (its folder's with openParentFolder); null
-        /// when it is not mounted.
+        /// The item's path from its drive's root (its folder's with openParentFolder). A project
+        /// item's path starts with the project's name, and the project is the drive's root.
+        /// </summary>
+        private string DrivePath
+        {
+            get
+            {
+                var names = (item.path ?? "").Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries)
+                    .Skip(new ItemScheme(item.scheme).IsProject ? 1 : 0).ToArray();
+                return @"\" + string.Join(@"\", names.Take(openParentFolder ? names.Length - 1 : names.Length));
+            }
+        }
+
+        /// <summary>
+        /// The item's path on the drive of its mount; null when it is not mounted.
         /// </summary>
         public string FullPath
         {
             get
             {
                 var mountPoint = Mounter?.FindMountedMount()?.DokanDrv?.MountPoint;
-                if (mountPoint == null)
-                    return null;
-                var path = Path.Combine(mountPoint, (item.path ?? "").TrimStart('/').Replace('/', Path.DirectorySeparatorChar));
-                return openParentFolder ? Path.GetDirectoryName(path) : path;
+                return mountPoint == null ? null : mountPoint.TrimEnd('\\') + DrivePath;
             }
         }
 
-        /// <summary>The item's path is known and is there on the drive.</summary>
+        /// <summary>The item's path is known and is there on the drive (its file system says so).</summary>
         public bool IsValidAndAvailable
         {
             get
             {
-                var path = FullPath;
-                return !string.IsNullOrEmpty(item.path) && path != null && (File.Exists(path) || Directory.Exists(path));
+                var drive = Mounter?.FindMountedMount()?.DokanDrv;
+                return !string.IsNullOrEmpty(item.path) && drive != null
+                    && drive.GetFileInformation(DrivePath, out _, new DokanFileInfo()) == NtStatus.Success;
             }
         }
     }

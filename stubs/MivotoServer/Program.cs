@@ -86,6 +86,10 @@
 //          POST /{files|folders}/{id}/property_values, PUT|DELETE /property_values/{id}
 //          GET  /files/{id}/thumbnail        a png of an image file (max_width, max_height,
 //                                            pixel_ratio), else 404
+//          WebApi.Search.cs:
+//          POST /search                      {Keywords}: the items of the user's projects and My
+//                                            folder whose names hold every keyword, with their
+//                                            volumes and path_collection {total_count, entries}
 using System;
 using System.Threading;
 
