@@ -72,6 +72,8 @@ namespace Mivoto.Tests
             () => SignedIn(client => new AddrForm(null, client)),
             () => SignedIn(client => new FileLinkForm(null, client, TestServer.Airbrake, client.GetEnterpriseAsync, null) { Files = new[] { typeof(SendTests).Assembly.Location } }),
             () => SignedIn(client => new MetadataForm(TestServer.Airbrake, new InlineDateTimeUtils(), client, new ThumbnailResolver(), null, client)),
+            () => SignedIn(client => new SearchForm(client, TestServer.Airbrake, new ThumbnailResolver(), null, null, null)),
+            () => SignedIn(client => new RecentEventsForm(client, TestServer.Airbrake)),
         };
 
         /// <summary>A form of a signed-in session, on a stand-in of its own that ends with the form.</summary>

@@ -68,7 +68,7 @@ namespace Mivoto.Tests
         /// <summary>
         /// Runs act, closing each dialog it opens and returning their types and texts.
         /// </summary>
-        static List<string> Dialogs(Form owner, Action act)
+        internal static List<string> Dialogs(Form owner, Action act)
         {
             var seen = new List<string>();
             using (var timer = new Timer { Interval = 100 })
