@@ -65,10 +65,10 @@
 //          GET  /events                      the events after ?after (an action_id), oldest first
 //          DELETE /files/{id}, /folders/{id} delete (event "trash")
 //          PUT  /files/{id}, /folders/{id}   rename {name} or move {parent: {id}} (event "rename"/"move")
-//          POST /files/{id}/multipart_modify {size} -> {s3key}; .../{key}/parts/{n} -> {url};
+//          POST /files/{id}/multipart_modify {size} -> {s3key}; .../{key}/parts/{n} -> {url} (a
+//               transfers' part URL);
 //               .../{key}/finish {etags} -> the item with the new content (event "modify");
 //               DELETE .../{key} drops the upload
-//          PUT  /multipart/{key}/{n}         a part's bytes (no token; Content-MD5) -> ETag
 //          WebApi.Send.cs:
 //          POST /item_mails                  mail items, or make share links (share_link), checked
 //                                            by the team's item_mails rules; 400 {code} (e.g.

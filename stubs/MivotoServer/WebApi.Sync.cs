@@ -10,18 +10,10 @@ namespace MivotoServer
     /// <summary>
     /// What the cloud sync engine asks for: folder listings, the event log, delete, move and
     /// rename, and the multipart modify of a file's content (begin, a part URL per part, finish),
-    /// whose parts are PUT to /multipart/{key}/{n} as to a storage service.
+    /// whose parts go, as an upload's, to the transfers' part URL (WebApi.Transfer.cs).
     /// </summary>
     public partial class WebApi
     {
-        private class Multipart
-        {
-            internal string Login, Rel;
-            internal long Size;
-        }
-
-        private readonly Dictionary<string, Multipart> multiparts = new Dictionary<string, Multipart>();
-
         private static ApiError Forbidden(string message) =>
             new ApiError(403, new { error = "forbidden", type = "error", message, code = "forbidden" });
 
@@ -130,90 +122,6 @@ namespace MivotoServer
             return ItemJson(r, to);
         }
 
-        /// <summary>
-        /// Starts a multipart upload of size bytes into rel (a folder, or the file to modify).
-        /// </summary>
-        private object BeginMultipart(Request r, string rel)
-        {
-            var key = NewSecret();
-            lock (sync)
-                multiparts[key] = new Multipart { Login = r.User.Login, Rel = rel, Size = (long)r.Body["size"] };
-            return new { s3key = key };
-        }
-
-        private Multipart MultipartOf(Request r, string rel)
-        {
-            Multipart m;
-            lock (sync)
-                multiparts.TryGetValue(r.Params["key"], out m);
-            if (m == null || m.Login != r.User.Login || m.Rel != rel)
-                throw new ApiError(404, new { error = "not_found", type = "error", message = "No such upload.", code = "not_found" });
-            return m;
-        }
-
-        private object PartUrl(Request r, string rel)
-        {
-            MultipartOf(r, rel);
-            return new { url = $"{r.BaseUrl}/multipart/{r.Params["key"]}/{int.Parse(r.Params["n"])}" };
-        }
-
-        /// <summary>
-        /// The parts the etags name, joined in their order; 400 when one is missing or the sizes
-        /// do not add up.
-        /// </summary>
-        private byte[] JoinParts(Request r, string rel)
-        {
-            var m = MultipartOf(r, rel);
-            var joined = new MemoryStream();
-            var etags = (JArray)r.Body["etags"];
-            for (var n = 1; n <= etags.Count; n++)
-            {
-                var part = StateFile("parts", r.Params["key"], n.ToString());
-                var bytes = File.Exists(part) ? File.ReadAllBytes(part) : null;
-                if (bytes == null || ETagOf(bytes) != (string)etags[n - 1])
-                    throw new ApiError(400, new { error = "invalid_part", type = "error", message = $"Part {n} is not there.", code = "invalid_part" });
-                joined.Write(bytes, 0, bytes.Length);
-            }
-            if (joined.Length != m.Size)
-                throw new ApiError(400, new { error = "invalid_size", type = "error", message = "The parts do not make the size begun with.", code = "invalid_size" });
-            DropMultipart(r.Params["key"]);
-            return joined.ToArray();
-        }
-
-        private void DropMultipart(string key)
-        {
-            lock (sync)
-                multiparts.Remove(key);
-            var dir = Path.GetDirectoryName(StateFile("parts", key, "1"));
-            if (Directory.Exists(dir))
-                Directory.Delete(dir, true);
-        }
-
-        private static string ETagOf(byte[] bytes)
-        {
-            using (var md5 = MD5.Create())
-                return "\"" + string.Concat(md5.ComputeHash(bytes).Select(b => b.ToString("x2"))) + "\"";
-        }
-
-        /// <summary>
-        /// A part's bytes, at the URL its prepare call gave (no token: the key is the secret); 400
-        /// when they do not match their Content-MD5. The answer's ETag names the part.
-        /// </summary>
-        [Route("PUT", "/multipart/{key}/{n}", Anonymous = true)]
-        private object PutPart(Request r)
-        {
-            lock (sync)
-                if (!multiparts.ContainsKey(r.Params["key"]))
-                    throw new ApiError(404, new { error = "not_found", type = "error", message = "No such upload.", code = "not_found" });
-            using (var md5 = MD5.Create())
-                if (Convert.ToBase64String(md5.ComputeHash(r.BodyBytes)) != r.Header("Content-MD5"))
-                    throw new ApiError(400, new { error = "bad_digest", type = "error", message = "Content-MD5 does not match.", code = "bad_digest" });
-            File.WriteAllBytes(StateFile("parts", r.Params["key"], int.Parse(r.Params["n"]).ToString()), r.BodyBytes);
-            var reply = new Reply();
-            reply.Headers["ETag"] = ETagOf(r.BodyBytes);
-            return reply;
-        }
-
         private string ModifiedFileRelOf(Request r)
         {
             var rel = RelOf(r, r.Params["id"]);
@@ -224,10 +132,10 @@ namespace MivotoServer
         }
 
         [Route("POST", "/files/{id}/multipart_modify")]
-        private object BeginModify(Request r) => BeginMultipart(r, ModifiedFileRelOf(r));
+        private object BeginModify(Request r) => BeginUpload(r, ModifiedFileRelOf(r));
 
         [Route("POST", "/files/{id}/multipart_modify/{key}/parts/{n}")]
-        private object PrepareModifyPart(Request r) => PartUrl(r, ModifiedFileRelOf(r));
+        private object PrepareModifyPart(Request r) => PartUrl(r, ModifiedUploadOf(r));
 
         /// <summary>
         /// The file's content becomes the joined parts (it keeps its id and name).
@@ -235,18 +143,27 @@ namespace MivotoServer
         [Route("POST", "/files/{id}/multipart_modify/{key}/finish")]
         private object FinishModify(Request r)
         {
-            var rel = ModifiedFileRelOf(r);
-            File.WriteAllBytes(Full(rel), JoinParts(r, rel));
-            Record(r, "modify", rel);
-            return ItemJson(r, rel);
+            var upload = ModifiedUploadOf(r);
+            JoinParts(r, upload, upload.Parent);
+            Record(r, "modify", upload.Parent);
+            return ItemJson(r, upload.Parent);
         }
 
         [Route("DELETE", "/files/{id}/multipart_modify/{key}")]
         private object CancelModify(Request r)
         {
-            MultipartOf(r, ModifiedFileRelOf(r));
-            DropMultipart(r.Params["key"]);
+            ModifiedUploadOf(r);
+            DropUpload(r.Params["key"]);
             return new { };
+        }
+
+        /// <summary>
+        /// The upload of the route's key, replacing the content of the route's file.
+        /// </summary>
+        private Upload ModifiedUploadOf(Request r)
+        {
+            ModifiedFileRelOf(r);
+            return UploadOf(r);
         }
     }
 }

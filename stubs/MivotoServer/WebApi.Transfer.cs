@@ -105,9 +105,15 @@ namespace MivotoServer
         }
 
         [Route("POST", "/folders/{id}/multipart_uploads")]
-        private object PostMultipartUpload(Request r)
+        private object PostMultipartUpload(Request r) => BeginUpload(r, ItemRel(r, r.Params["id"], true, "can_upload"));
+
+        /// <summary>
+        /// Starts a multipart upload of the body's size into rel (a folder, or the file whose
+        /// content it replaces).
+        /// </summary>
+        private object BeginUpload(Request r, string rel)
         {
-            var upload = new Upload { Parent = ItemRel(r, r.Params["id"], true, "can_upload"), Size = (long)r.Body["size"], Secret = NewSecret() };
+            var upload = new Upload { Parent = rel, Size = (long)r.Body["size"], Secret = NewSecret() };
             var key = NewSecret().Substring(0, 32);
             lock (sync)
                 uploads[key] = upload;
@@ -115,7 +121,7 @@ namespace MivotoServer
         }
 
         /// <summary>
-        /// The upload of the route's key, into the route's folder.
+        /// The upload of the route's key, into the route's item.
         /// </summary>
         private Upload UploadOf(Request r)
         {
@@ -129,9 +135,10 @@ namespace MivotoServer
         }
 
         [Route("POST", "/folders/{id}/multipart_uploads/{key}/parts/{n}")]
-        private object PostMultipartUploadPart(Request r)
+        private object PostMultipartUploadPart(Request r) => PartUrl(r, UploadOf(r));
+
+        private object PartUrl(Request r, Upload upload)
         {
-            var upload = UploadOf(r);
             if (!int.TryParse(r.Params["n"], out var n) || n < 1 || n > 10000)
                 throw TransferError(400, "invalid_part_number", "Parts are numbered 1 to 10000.");
             return new { url = $"{r.BaseUrl}/multipart_uploads/{r.Params["key"]}/parts/{n}?signature={upload.Secret}" };
@@ -170,22 +177,32 @@ namespace MivotoServer
         {
             var upload = UploadOf(r);
             var rel = Child(upload.Parent, r.Str("name"));
+            if (Directory.Exists(Full(rel)))
+                throw TransferError(409, "item_name_in_use", "A folder of that name is there.");
+            var existed = File.Exists(Full(rel));
+            JoinParts(r, upload, rel);
+            Record(r, existed ? "modify" : "create", rel);
+            return ItemJson(r, rel);
+        }
+
+        /// <summary>
+        /// Writes the parts whose ETags the body gives, in that order, as the file rel, and ends
+        /// the upload; 400 when an ETag is not its part's or the parts do not make the size begun
+        /// with.
+        /// </summary>
+        private void JoinParts(Request r, Upload upload, string rel)
+        {
             var etags = (r.Body["etags"] as JArray)?.Values<string>().ToArray() ?? new string[0];
             var parts = etags.Select((_, i) => StateFile("uploads", r.Params["key"], (i + 1).ToString())).ToArray();
             lock (sync)
                 if (etags.Length == 0 || etags.Where((etag, i) => !upload.ETags.TryGetValue(i + 1, out var sent) || sent != etag).Any()
                     || parts.Sum(p => new FileInfo(p).Length) != upload.Size)
                     throw TransferError(400, "invalid_parts", "The parts do not match the upload.");
-            if (Directory.Exists(Full(rel)))
-                throw TransferError(409, "item_name_in_use", "A folder of that name is there.");
-            var existed = File.Exists(Full(rel));
             using (var file = File.Create(Full(rel)))
                 foreach (var part in parts)
                     using (var from = File.OpenRead(part))
                         from.CopyTo(file);
             DropUpload(r.Params["key"]);
-            Record(r, existed ? "modify" : "create", rel);
-            return ItemJson(r, rel);
         }
 
         [Route("DELETE", "/folders/{id}/multipart_uploads/{key}")]
