@@ -101,12 +101,12 @@ namespace Mivoto
 
         public void ShowSearch()
         {
-            // TODO (lead): open the search window, container.Resolve<SearchForm>(), once issue 14 is merged.
+            container.Resolve<SearchForm>().Show();
         }
 
         public void ShowRecentEvents()
         {
-            // TODO (lead): open the recent events window, container.Resolve<RecentEventsForm>(), once issue 14 is merged.
+            container.Resolve<RecentEventsForm>().Show();
         }
 
         /// <summary>

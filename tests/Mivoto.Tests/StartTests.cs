@@ -198,8 +198,9 @@ namespace Mivoto.Tests
         }
 
         /// <summary>
-        /// Logging in at the login window opens the project window; logging out there brings the
-        /// login window back; Exit in the tray's menu ends the process (Drive clicks, in the process).
+        /// Logging in at the login window opens the project window, whose buttons open the search and
+        /// recent events windows; logging out there brings the login window back; Exit in the tray's
+        /// menu ends the process (Drive clicks, in the process).
         /// </summary>
         [Fact]
         public void LogsInAndOutThroughItsWindowsAndExitEndsIt()
@@ -223,7 +224,7 @@ namespace Mivoto.Tests
                 var process = run.Start("StartDriver.exe", "alice", "s3cret");
                 Assert.True(process.WaitForExit(120000), "The process did not end");
                 Assert.True(process.ExitCode == 0, process.StandardError.ReadToEnd());
-                Assert.Equal(new[] { "login window", "project window", "login window", "main returned" },
+                Assert.Equal(new[] { "login window", "project window", "search and recent events windows", "login window", "main returned" },
                     process.StandardOutput.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
             }
         }
@@ -231,7 +232,8 @@ namespace Mivoto.Tests
         /// <summary>
         /// The driver of LogsInAndOutThroughItsWindowsAndExitEndsIt, in the process beside
         /// Mivoto.exe: Program's Main on a UI thread, and the clicks: Login (account, password),
-        /// Logout in the project window, Exit in the tray's menu; what it sees goes to the output.
+        /// Search, Recent events and Logout in the project window, Exit in the tray's menu; what it
+        /// sees goes to the output.
         /// </summary>
         public static void Drive(string[] args)
         {
@@ -269,6 +271,9 @@ namespace Mivoto.Tests
             });
             Wait(() => Shown<MountForm>() != null, "the project window");
             Console.WriteLine("project window");
+            OnUi(() => { Item(Shown<MountForm>(), "searchButton").PerformClick(); Item(Shown<MountForm>(), "recentEventsButton").PerformClick(); return 0; });
+            Wait(() => Shown<SearchForm>() != null && Shown<RecentEventsForm>() != null, "the search and recent events windows");
+            Console.WriteLine("search and recent events windows");
             OnUi(() => { Item(Shown<MountForm>(), "accountLogoutMenuItem").PerformClick(); return 0; });
             Wait(() => Shown<MountForm>() == null && Shown<LoginForm>() != null, "the login window after the logout");
             Console.WriteLine("login window");

@@ -19,6 +19,7 @@ using Mivoto.Util;
 using Mivoto.Util.Resume;
 using Mivoto.Util.Resume2;
 using Mivoto.Util.Resume2.DL;
+using Mivoto.WCF;
 using Xunit;
 using static Mivoto.Tests.TestServer;
 
@@ -59,6 +60,8 @@ namespace Mivoto.Tests
             b.Register<ILiteDatabase>(_ => new LiteDatabase(db)).SingleInstance();
             b.RegisterType<SaveToDb>().SingleInstance().AsSelf().As<Uploader.ISave>().As<Downloader.ISave>();
             b.RegisterType<StormUiAction>().SingleInstance();
+            b.RegisterType<LocalService>().SingleInstance();
+            b.RegisterType<FileDeleter>();
             b.RegisterType<UploaderForm>().WithAttributeFiltering();
             b.RegisterType<DownloaderForm>().WithAttributeFiltering();
             b.RegisterType<FolderForm>();
@@ -67,18 +70,17 @@ namespace Mivoto.Tests
         }
 
         /// <summary>
-        /// What LocalService.StormAction does with a STORM link once the user is checked: the
-        /// download or the upload of the link, else nothing.
+        /// A STORM link as the local service takes it (LocalService.StormAction); a download or an
+        /// upload is waited for until it is queued.
         /// </summary>
-        private static void Follow(StormUiAction action, string link)
+        private static void Follow(IContainer storm, string link)
         {
+            Func<int> queued = () => (storm.Resolve<BehaviorSubject<UpGround>>().Value?.Roots.Length ?? 0) + (storm.Resolve<BehaviorSubject<DownGround>>().Value?.Roots.Length ?? 0);
+            var before = queued();
+            storm.Resolve<LocalService>().StormAction(new Uri(link));
             var url = new StormUrl { Uri = new Uri(link) };
-            Task task = null;
-            if (url.ResumeDownloadAction)
-                task = action.ResumeDownloadAsync(url.Id, url.DisplayName, url.Type == StormUrl.folder, url.DownloadTo);
-            else if (url.ResumeUploadAction)
-                task = action.ResumeUploadAsync(url.FileList, url.Id);
-            PumpUntil(() => task?.IsCompleted != false, "the link followed");
+            if (url.ResumeDownloadAction || url.ResumeUploadAction)
+                PumpUntil(() => queued() > before, "the link followed");
         }
 
         /// <summary>
@@ -155,9 +157,9 @@ namespace Mivoto.Tests
                         using (var storm = Storm(client, Path.Combine(server.DataDir, "jobs.db")))
                         {
                             var grounds = storm.Resolve<BehaviorSubject<UpGround>>();
-                            var action = storm.Resolve<StormUiAction>();
+                            storm.Resolve<StormUiAction>();
                             grounds.OnNext(storm.Resolve<SaveToDb>().LoadUpGround());
-                            Follow(action, $"http://alice@localhost/folder/{alpha}?action=resumable_upload&fileList={Uri.EscapeDataString(folder)}");
+                            Follow(storm, $"http://alice@localhost/folder/{alpha}?action=resumable_upload&fileList={Uri.EscapeDataString(folder)}");
                             PumpUntilDone(() => grounds.Value.Roots.Select(r => (r.Done, r.TaskState.Value)), 100);
                             Application.OpenForms.OfType<UploaderForm>().Single().Close();
                         }
@@ -192,7 +194,7 @@ namespace Mivoto.Tests
                         {
                             var grounds = storm.Resolve<BehaviorSubject<UpGround>>();
                             grounds.OnNext(storm.Resolve<SaveToDb>().LoadUpGround());
-                            Follow(storm.Resolve<StormUiAction>(), $"http://alice@localhost/folder/0?action=resumable_upload&fileList={Uri.EscapeDataString(folder)}");
+                            Follow(storm, $"http://alice@localhost/folder/0?action=resumable_upload&fileList={Uri.EscapeDataString(folder)}");
                             var root = grounds.Value.Roots.Single();
                             // The program's end: its windows close, then its container (the jobs database).
                             root.FileChanged.Where(f => !f.IsDir && f.TaskState.Value is TaskStates.TSuccess).Take(1).Subscribe(_ =>
@@ -259,11 +261,11 @@ namespace Mivoto.Tests
                         using (var storm = Storm(client, Path.Combine(server.DataDir, "jobs.db")))
                         {
                             var grounds = storm.Resolve<BehaviorSubject<DownGround>>();
-                            var action = storm.Resolve<StormUiAction>();
+                            storm.Resolve<StormUiAction>();
                             grounds.OnNext(storm.Resolve<SaveToDb>().LoadDownGround());
                             var to = Uri.EscapeDataString(target);
-                            Follow(action, $"http://alice@localhost/folder/{docsId}?action=resumable_download&downloadTo={to}&displayName=Docs");
-                            Follow(action, $"http://alice@localhost/file/{soloId}?action=resumable_download&downloadTo={to}&displayName=solo.txt");
+                            Follow(storm, $"http://alice@localhost/folder/{docsId}?action=resumable_download&downloadTo={to}&displayName=Docs");
+                            Follow(storm, $"http://alice@localhost/file/{soloId}?action=resumable_download&downloadTo={to}&displayName=solo.txt");
                             PumpUntilDone(() => grounds.Value.Roots.Select(r => (r.Done, r.TaskState.Value)));
                             Application.OpenForms.OfType<DownloaderForm>().Single().Close();
                         }
@@ -291,7 +293,7 @@ namespace Mivoto.Tests
                 {
                     storm.Resolve<BehaviorSubject<UpGround>>().OnNext(new UpGround());
                     storm.Resolve<BehaviorSubject<DownGround>>().OnNext(new DownGround());
-                    Follow(storm.Resolve<StormUiAction>(), "http://alice@localhost/folder/0?action=resumable_sync&fileList=a.txt");
+                    Follow(storm, "http://alice@localhost/folder/0?action=resumable_sync&fileList=a.txt");
                     Application.DoEvents();
                     Assert.Empty(Application.OpenForms.OfType<Form>());
                 }
