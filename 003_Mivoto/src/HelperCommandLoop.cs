@@ -39,7 +39,7 @@ namespace Mivoto
                 // The argument is the rest of the line: a Map value name may hold spaces.
                 var parts = line.Trim().Split(new[] { ' ' }, 2);
                 var arg = parts.Length > 1 ? parts[1] : "";
-                log.WriteLine(line);
+                Write(log, line);
                 switch (parts[0])
                 {
                     case "dokanon": dokans.Add(arg); break;
@@ -53,7 +53,7 @@ namespace Mivoto
                     case "stoneon":
                     case "stoneoff":
                         break;
-                    default: errors.WriteLine("unknown command: " + line); break;
+                    default: Write(errors, "unknown command: " + line); break;
                 }
             }
 
@@ -78,11 +78,25 @@ namespace Mivoto
             try
             {
                 action();
-                log.WriteLine(what);
+                Write(log, what);
             }
             catch (Exception ex)
             {
-                errors.WriteLine(what + ": " + ex.Message);
+                Write(errors, what + ": " + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// The program that reads the helper's output may be gone (killed): the helper goes on.
+        /// </summary>
+        private static void Write(TextWriter to, string line)
+        {
+            try
+            {
+                to.WriteLine(line);
+            }
+            catch (Exception)
+            {
             }
         }
     }

@@ -310,6 +310,10 @@ namespace Mivoto
                     PSt.Sets("LU", jc.Login);
 
             }
+            // Mono ignores Close while a modal dialog (the start's update check) disables the
+            // form: it closes once the dialog has ended.
+            if (!Enabled)
+                EnabledChanged += (s, a) => BeginInvoke((Action)Close);
             Close();
         }
 

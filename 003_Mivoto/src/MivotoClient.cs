@@ -280,6 +280,7 @@ namespace Mivoto
             if (!LoggedIn)
                 return;
             LoggedIn = Ready = false;
+            ConnProgress = -1;
             LastConnError = reason;
             cliTok.Clear();
             cliTokUtil.Save(Host, Login);
@@ -313,11 +314,11 @@ namespace Mivoto
 
         /// <summary>
         /// CallAsync for the callers that wait: its error comes as it is, not in an
-        /// AggregateException.
+        /// AggregateException. It runs off the caller's context, whose thread (the UI's) waits here.
         /// </summary>
         private T Call<T>(BaseRequest request)
         {
-            return CallAsync<T>(request).GetAwaiter().GetResult();
+            return Task.Run(() => CallAsync<T>(request)).GetAwaiter().GetResult();
         }
 
         /// <summary>

@@ -106,7 +106,9 @@ namespace Mivoto
                         processManager.Start();
                         container.Resolve<CheckUpdateUsecase>().Invoke();
                     });
-                    Application.Run(tray);
+                    // No main form: Mono fires the timers only once a loop's main form has loaded, and
+                    // the tray's form is never shown. The tray's Exit ends the loop.
+                    Application.Run(new ApplicationContext());
                 }
                 finally
                 {

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Windows.Forms;
 using Mivoto.EventArgClasses;
 using Mivoto.Interfaces;
@@ -29,7 +30,7 @@ namespace Mivoto
             menu.Items.Add(loginMenuItem = new ToolStripMenuItem(strings.TrayLogin, null, (s, e) => processManager.CallLogin(null), "loginMenuItem"));
             menu.Items.Add(logoutMenuItem = new ToolStripMenuItem(strings.TrayLogout, null, (s, e) => processManager.Logout(), "logoutMenuItem") { Visible = false });
             menu.Items.Add(new ToolStripSeparator());
-            menu.Items.Add(new ToolStripMenuItem(strings.TrayExit, null, (s, e) => Application.Exit(), "exitMenuItem"));
+            menu.Items.Add(new ToolStripMenuItem(strings.TrayExit, null, (s, e) => Exit(), "exitMenuItem"));
 
             notifyIcon = new NotifyIcon { Icon = Resources.FormIco, Text = Text, ContextMenuStrip = menu, Visible = true };
             notifyIcon.DoubleClick += (s, e) => processManager.ShowMain();
@@ -46,6 +47,16 @@ namespace Mivoto
             loginMenuItem.Visible = !connected;
             logoutMenuItem.Visible = connected;
             notifyIcon.Text = connected ? string.Format(strings.ConnectedTo, e.LoginName) : Application.ProductName;
+        }
+
+        /// <summary>
+        /// Ends the program's message loop, which has no main form. Under Mono, Application.Exit while
+        /// a modal dialog is open ends only the dialog's loop: the program's loop is ended after it.
+        /// </summary>
+        private static void Exit()
+        {
+            Application.Exit();
+            SynchronizationContext.Current.Post(_ => Application.Exit(), null);
         }
 
         public void ShowBalloonTip(int timeout, string tipTitle, string tipText, ToolTipIcon tipIcon)

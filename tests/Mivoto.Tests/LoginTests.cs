@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using Libms2;
 using Mivoto.Pages;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using static Mivoto.Tests.TestServer;
 
@@ -95,7 +96,7 @@ namespace Mivoto.Tests
         }
 
         [Fact]
-        public void ATeamThatPermitsOnlyItsDevicesAsksAccessForThisOne()
+        public void ATeamThatPermitsOnlyItsDevicesAsksAccessForThisOneAndLogsInOncePermitted()
         {
             using (var server = new TestServer(data => data["enterprise"]["device_restriction"] = true))
                 WithLoginForm(server, "localhost", "alice", "s3cret", (form, client) =>
@@ -103,6 +104,17 @@ namespace Mivoto.Tests
                     var page = Find<AccessRequestPage>(form, "accessRequestPage");
                     PumpUntil(() => page.Visible, "the access request page");
                     Assert.False(client.Ready);
+
+                    // Access requested: the stand-in records the device; once permitted, the login goes on.
+                    Find<Button>(page, "bRequest").PerformClick();
+                    var waiting = Find<AccessRequestInProgressPage>(form, "accessRequestInProgressPage");
+                    PumpUntil(() => waiting.Visible, "the access request in progress page");
+                    var file = Path.Combine(server.DataDir, ".mivoto", "devices.json");
+                    var devices = JArray.Parse(File.ReadAllText(file));
+                    devices[0]["permitted_at"] = DateTime.UtcNow;
+                    File.WriteAllText(file, devices.ToString());
+                    PumpUntil(() => form.IsDisposed, "the login done");
+                    Assert.True(client.Ready);
                 });
         }
 

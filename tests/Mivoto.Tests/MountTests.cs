@@ -160,6 +160,10 @@ namespace Mivoto.Tests
                         // The drive's shell entry names the project's share.
                         using (var key = Registry.CurrentUser.OpenSubKey(@"Software\Syvidor Inc.\Mivoto\Drives\" + mount.DokanDrv.MountPoint[0]))
                             Assert.Equal(@"\\localhost\alice-Alpha", key.GetValue("RemoteName"));
+                        // A shell verb's lookup of a path on the drive, which waits on the UI thread.
+                        var info = new Util.ShellSpec.MountedDriveObjectInfo(client.GetMountList, client, null)
+                            .GetMivotoObjectInfo(mount.DokanDrv.MountPoint.TrimEnd('\\') + @"\readme.txt");
+                        Assert.Equal((server.Web.IdOf("Alpha/readme.txt"), true), (info.Id, info.IsFile));
 
                         // My folder goes on the next free letter.
                         File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(server.DataDir, ".home", "alice")).FullName, "mine.txt"), "mine");
@@ -258,7 +262,8 @@ namespace Mivoto.Tests
 
         /// <summary>
         /// The helper process (Mivoto.exe /helper) takes down, when its input ends, the drive keys
-        /// that Dokannp3Remote wrote and the program did not detach; it leaves the detached ones.
+        /// that Dokannp3Remote wrote and the program did not detach; it leaves the detached ones. A log
+        /// that can no longer be written (the program killed) does not stop it.
         /// </summary>
         [Fact]
         public void HelperRemovesTheDriveKeysStillAttachedWhenItsInputEnds()
@@ -270,7 +275,9 @@ namespace Mivoto.Tests
             try
             {
                 var errors = new StringWriter();
-                new HelperCommandLoop().Run(new StringReader("drvon Q\ndrvon R\ndrvoff R\nnosuch 1\n"), new StringWriter(), errors);
+                var gone = new StringWriter();
+                gone.Dispose();
+                new HelperCommandLoop().Run(new StringReader("drvon Q\ndrvon R\ndrvoff R\nnosuch 1\n"), gone, errors);
 
                 using (var key = Registry.CurrentUser.OpenSubKey(drives))
                 {

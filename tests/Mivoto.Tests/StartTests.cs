@@ -63,6 +63,13 @@ namespace Mivoto.Tests
                 config.Save(Exe + ".config");
             }
 
+            /// <summary>
+            /// The account LoginForm stored at an earlier login (alice): the start connects with it.
+            /// </summary>
+            public void KeepAccount() => Keep(Path.Combine(".mono", "registry", "CurrentUser", "software", "syvidor inc.", "mivoto", "values.xml"),
+                "<values>\n<value name=\"LH\" type=\"string\">localhost</value>\n<value name=\"LU\" type=\"string\">alice</value>\n" +
+                "<value name=\"LP\" type=\"string\">s3cret</value>\n</values>");
+
             static XElement Setting(string name, string value) =>
                 new XElement("setting", new XAttribute("name", name), new XAttribute("serializeAs", "String"), new XElement("value", value));
 
@@ -169,9 +176,7 @@ namespace Mivoto.Tests
                 var to = Path.Combine(run.Dir, "downloads");
                 Directory.CreateDirectory(to);
                 // The account LoginForm stored at an earlier login, and the log switched on (DEBUGForm).
-                run.Keep(Path.Combine(".mono", "registry", "CurrentUser", "software", "syvidor inc.", "mivoto", "values.xml"),
-                    "<values>\n<value name=\"LH\" type=\"string\">localhost</value>\n<value name=\"LU\" type=\"string\">alice</value>\n" +
-                    "<value name=\"LP\" type=\"string\">s3cret</value>\n</values>");
+                run.KeepAccount();
                 var evidence = string.Concat(SHA1.Create().ComputeHash(Encoding.UTF8.GetBytes("file://" + run.Exe)).Select(b => b.ToString("x2")));
                 run.Keep(Path.Combine(".local", "share", "Mivoto", "Mivoto.exe_Url_" + evidence, "user.config"),
                     "<configuration><configSections><sectionGroup name=\"userSettings\" type=\"System.Configuration.UserSettingsGroup, System, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089\">" +
@@ -198,9 +203,11 @@ namespace Mivoto.Tests
         }
 
         /// <summary>
-        /// Logging in at the login window opens the project window, whose buttons open the search and
-        /// recent events windows; logging out there brings the login window back; Exit in the tray's
-        /// menu ends the process (Drive clicks, in the process).
+        /// The start connects with the stored account and the login window closes, though the update
+        /// check's dialog was open; a STORM download finishes while no dialog is open (the timers
+        /// tick); the project window's buttons open the search and recent events windows; logging
+        /// out there brings the login window back, where the user logs in again; Exit in the tray's
+        /// menu ends the process, a modal dialog open or not (Drive clicks, in the process).
         /// </summary>
         [Fact]
         public void LogsInAndOutThroughItsWindowsAndExitEndsIt()
@@ -208,6 +215,8 @@ namespace Mivoto.Tests
             using (var server = new TestServer())
             using (var run = new Run(server))
             {
+                File.WriteAllText(Path.Combine(server.DataDir, "Alpha", "report.txt"), "the report");
+                var storm = $"http://alice@localhost/file/{server.Web.IdOf("Alpha/report.txt")}?action=resumable_download&downloadTo={Uri.EscapeDataString(run.Dir)}&displayName=report.txt";
                 var name = new AssemblyName("StartDriver");
                 var assembly = AppDomain.CurrentDomain.DefineDynamicAssembly(name, AssemblyBuilderAccess.Save, run.Dir);
                 var type = assembly.DefineDynamicModule("StartDriver", "StartDriver.exe").DefineType("StartDriver", TypeAttributes.Public);
@@ -220,20 +229,21 @@ namespace Mivoto.Tests
                 assembly.SetEntryPoint(main, PEFileKinds.WindowApplication);
                 assembly.Save("StartDriver.exe");
                 File.Copy(run.Exe + ".config", Path.Combine(run.Dir, "StartDriver.exe.config"));
+                run.KeepAccount();
 
-                var process = run.Start("StartDriver.exe", "alice", "s3cret");
+                var process = run.Start("StartDriver.exe", "alice", "s3cret", storm, Path.Combine(run.Dir, "report.txt"));
                 Assert.True(process.WaitForExit(120000), "The process did not end");
                 Assert.True(process.ExitCode == 0, process.StandardError.ReadToEnd());
-                Assert.Equal(new[] { "login window", "project window", "search and recent events windows", "login window", "main returned" },
+                Assert.Equal(new[] { "project window", "download", "search and recent events windows", "login window", "project window", "main returned" },
                     process.StandardOutput.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
             }
         }
 
         /// <summary>
         /// The driver of LogsInAndOutThroughItsWindowsAndExitEndsIt, in the process beside
-        /// Mivoto.exe: Program's Main on a UI thread, and the clicks: Login (account, password),
-        /// Search, Recent events and Logout in the project window, Exit in the tray's menu; what it
-        /// sees goes to the output.
+        /// Mivoto.exe: Program's Main on a UI thread, and the clicks: the update check's Close, Search,
+        /// Recent events and Logout in the project window, Login (account, password), Exit in the tray's menu; what it
+        /// sees goes to the output. args: account, password, a STORM download link and the file it makes.
         /// </summary>
         public static void Drive(string[] args)
         {
@@ -257,26 +267,36 @@ namespace Mivoto.Tests
             ToolStripItem Item(object owner, string field) =>
                 (ToolStripItem)owner.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
 
-            // The start's update check answers first (the stand-in has no appcast).
-            Wait(() => Shown<UpdateErrorForm>() != null, "the update check");
+            // The start connects with the stored account while its update check's dialog is open
+            // (the stand-in has no appcast); the login window goes once the dialog is closed.
+            Wait(() => Shown<UpdateErrorForm>() != null && Shown<MountForm>() != null, "the update check and the project window");
             OnUi(() => { Shown<UpdateErrorForm>().Close(); return 0; });
-            var login = Shown<LoginForm>();
-            Console.WriteLine("login window");
-            OnUi(() =>
-            {
-                var page = Find<LoginPage>(login, "loginPage");
-                page.SetAccountPassword(args[0], args[1]);
-                Find<Button>(page, "bLogin").PerformClick();
-                return 0;
-            });
-            Wait(() => Shown<MountForm>() != null, "the project window");
+            Wait(() => Shown<LoginForm>() == null, "the login window's end");
             Console.WriteLine("project window");
+            // With no dialog open, the downloader's timer starts the download.
+            var factory = new ChannelFactory<IStormService>(new NetTcpBinding(SecurityMode.None), Properties.Settings.Default.LocalServiceUrl);
+            factory.CreateChannel().StormAction(new Uri(args[2]));
+            Wait(() => File.Exists(args[3]) && File.ReadAllText(args[3]) == "the report", "the download");
+            Console.WriteLine("download");
             OnUi(() => { Item(Shown<MountForm>(), "searchButton").PerformClick(); Item(Shown<MountForm>(), "recentEventsButton").PerformClick(); return 0; });
             Wait(() => Shown<SearchForm>() != null && Shown<RecentEventsForm>() != null, "the search and recent events windows");
             Console.WriteLine("search and recent events windows");
             OnUi(() => { Item(Shown<MountForm>(), "accountLogoutMenuItem").PerformClick(); return 0; });
             Wait(() => Shown<MountForm>() == null && Shown<LoginForm>() != null, "the login window after the logout");
             Console.WriteLine("login window");
+            OnUi(() =>
+            {
+                var page = Find<LoginPage>(Shown<LoginForm>(), "loginPage");
+                Assert.True(page.Visible, "The login page is not shown");
+                page.SetAccountPassword(args[0], args[1]);
+                Find<Button>(page, "bLogin").PerformClick();
+                return 0;
+            });
+            Wait(() => Shown<MountForm>() != null, "the project window");
+            Console.WriteLine("project window");
+            // Exit while a modal dialog is open (the start's update check, say) ends the program too.
+            new WindowsFormsSynchronizationContext().Post(_ => new Form().ShowDialog(), null);
+            Wait(() => OnUi(() => Application.OpenForms.Cast<Form>().Any(form => form.Modal)), "a modal dialog");
             var tray = (NotifyIcon)typeof(TrayForm).GetField("notifyIcon", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Program.trayform);
             OnUi(() => { tray.ContextMenuStrip.Items["exitMenuItem"].PerformClick(); return 0; });
             Wait(() => !main.IsAlive, "Main's end");

@@ -235,6 +235,38 @@ namespace Mivoto.Tests
         }
 
         /// <summary>
+        /// The jobs database as MivotoModule opens it takes a long upload's saves (a page each, past
+        /// LiteDB's checkpoint size) over three starts.
+        /// </summary>
+        [Fact]
+        public void TheJobsDatabaseTakesALongUploadsSavesOverRestarts()
+        {
+            var data = Path.Combine(Path.GetTempPath(), "mivoto-data-" + Guid.NewGuid().ToString("N"));
+            var before = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
+            try
+            {
+                for (var start = 0; start < 3; start++)
+                {
+                    var builder = new ContainerBuilder();
+                    builder.RegisterModule(new Modules.MivotoModule(false));
+                    using (var container = builder.Build(Autofac.Builder.ContainerBuildOptions.IgnoreStartableComponents))
+                    {
+                        var save = (SaveToDb)container.Resolve<Uploader.ISave>();
+                        for (var tick = 0; tick < 700; tick++)
+                            save.SaveGround(new UpGround());
+                        Assert.Equal(1, save.LoadUpGround().Id);
+                    }
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", before);
+                Directory.Delete(data, true);
+            }
+        }
+
+        /// <summary>
         /// A folder (with a subfolder and an empty file) and a file come down whole, their SHA-1
         /// checked, under names of their own beside the folder and file of those names already
         /// there, which stay as they were.

@@ -90,8 +90,9 @@ namespace Mivoto.Modules
                 var lazy = new Lazy<ILiteDatabase>(() =>
                 {
                     // A supplied override database takes the place of the file on disk; the
-                    // directory is still created either way.
-                    var db = _overrideCloudSyncStoreDatabase?.Invoke() ?? new LiteDatabase(new ConnectionString() { Filename = file });
+                    // directory is still created either way. No checkpoints: LiteDB's fail under Mono
+                    // (ReadFull must read PAGE_SIZE bytes).
+                    var db = _overrideCloudSyncStoreDatabase?.Invoke() ?? new LiteDatabase(new ConnectionString() { Filename = file }) { CheckpointSize = 0 };
                     db.Mapper.Entity<MivotoSyncConfig>().Id(x => x.Tenant, false);
                     return db;
                 });
@@ -218,7 +219,8 @@ namespace Mivoto.Modules
                 var file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
                     "Syvidor Inc", "Mivoto", "ResumeJobs2", "Jobs.db");
                 Directory.CreateDirectory(Path.GetDirectoryName(file));
-                return _overrideResumeJobs2Database?.Invoke() ?? new LiteDatabase(new ConnectionString { Filename = file });
+                // No checkpoints, as for the cloud sync database.
+                return _overrideResumeJobs2Database?.Invoke() ?? new LiteDatabase(new ConnectionString { Filename = file }) { CheckpointSize = 0 };
             }).SingleInstance();
             // One SaveToDb instance serves both the upload and the download persistence
             // interfaces.
