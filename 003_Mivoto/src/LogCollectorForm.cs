@@ -159,17 +159,21 @@ namespace Mivoto {
                     );
                 } else if (log.windowsLogName != null) {
                     // The output name is relative, so the export lands in the working directory,
-                    // dirPath.
-                    using (var process = Process.Start(new ProcessStartInfo(
-                        Path.Combine(Environment.SystemDirectory, "wevtutil.exe"),
-                        @" epl """ + log.windowsLogName + @""" """ + log.logFileNameAs + @"""") {
-                        UseShellExecute = false,
-                        CreateNoWindow = true,
-                        WorkingDirectory = dirPath
-                    })) {
-                        // Waits so the export is finished before zipping. The exit code is not
-                        // checked.
-                        process.WaitForExit();
+                    // dirPath. Where wevtutil can't be started, the log is left out of the others.
+                    try {
+                        using (var process = Process.Start(new ProcessStartInfo(
+                            Path.Combine(Environment.SystemDirectory, "wevtutil.exe"),
+                            @" epl """ + log.windowsLogName + @""" """ + log.logFileNameAs + @"""") {
+                            UseShellExecute = false,
+                            CreateNoWindow = true,
+                            WorkingDirectory = dirPath
+                        })) {
+                            // Waits so the export is finished before zipping. The exit code is not
+                            // checked.
+                            process.WaitForExit();
+                        }
+                    } catch (Exception ex) {
+                        NLog.LogManager.GetCurrentClassLogger().Warn(ex, "Event log export failure: " + log.windowsLogName);
                     }
                 }
             }
@@ -259,15 +263,20 @@ namespace Mivoto {
                 try {
                     mapiMessage.fileCount = 1;
 
-                    var result = MAPISendMail(
-                        IntPtr.Zero,
-                        IntPtr.Zero,
-                        mapiMessage,
-                        (0x00000001 | 0x00000008),
-                        0);
+                    try {
+                        var result = MAPISendMail(
+                            IntPtr.Zero,
+                            IntPtr.Zero,
+                            mapiMessage,
+                            (0x00000001 | 0x00000008),
+                            0);
 
-                    // 0 is success and 1 is a user cancel, so only higher codes count as failures.
-                    if (result > MAPI_E_USER_ABORT) {
+                        // 0 is success and 1 is a user cancel, so only higher codes count as failures.
+                        if (result > MAPI_E_USER_ABORT) {
+                            MessageBox.Show(strings.MailerLaunchFailed);
+                        }
+                    } catch (DllNotFoundException) {
+                        // No MAPI32.DLL: no mailer to start either.
                         MessageBox.Show(strings.MailerLaunchFailed);
                     }
 

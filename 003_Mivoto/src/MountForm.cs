@@ -501,6 +501,8 @@ namespace Mivoto {
                 pbHome.Hide();
                 labelMemberListError.Hide();
 
+                // The items go before the groups: Mono's ListView lays out the old items as groups change.
+                itemListView.Items.Clear();
                 itemListView.Groups.Clear();
 
                 // Role groups are ordered by RoleNameSortByStrength, strongest role first. A role
@@ -511,8 +513,6 @@ namespace Mivoto {
                 foreach(var dictEntry in dict) {
                     itemListView.Groups.Add(dictEntry.Key?.ToString() ?? "", dictEntry.Value?.ToString() ?? "");
                 }
-
-                itemListView.Items.Clear();
 
                 var volData = jm.VolumeEntry;
 
@@ -689,19 +689,19 @@ namespace Mivoto {
         }
 
         private void userFileMenuItem_Click(object sender, EventArgs e) {
-            Process.Start(client.Webf);
+            OpenBrowser(client.Webf);
         }
 
         private void userDashboardMenuItem_Click(object sender, EventArgs e) {
-            Process.Start(client.Webd);
+            OpenBrowser(client.Webd);
         }
 
         private void userSettingMenuItem_Click(object sender, EventArgs e) {
-            Process.Start(client.Webu);
+            OpenBrowser(client.Webu);
         }
 
         private void userLogMenuItem_Click(object sender, EventArgs e) {
-            Process.Start(client.Weba);
+            OpenBrowser(client.Weba);
         }
 
         private void debugMenuItem_Click(object sender, EventArgs e) {
@@ -715,7 +715,20 @@ namespace Mivoto {
         }
 
         private void helpMenuItem_Click(object sender, EventArgs e) {
-            Process.Start("https://support.example/");
+            OpenBrowser("https://support.example/");
+        }
+
+        /// <summary>
+        /// The page in the browser; where none can be started, the user is told (as at the login).
+        /// </summary>
+        private static void OpenBrowser(string url) {
+            try {
+                Process.Start(url);
+            }
+            catch(Exception ex) {
+                Logger.Warn(ex, "Open browser failure");
+                MessageBox.Show("ブラウザーを開くことができません。");
+            }
         }
 
         private void aboutMenuItem_Click(object sender, EventArgs e) {

@@ -31,20 +31,35 @@ namespace UIParts
             }
         }
 
+        private MonthCalendar calendar;
+        private ToolStripDropDown dropDown;
+
+        /// <summary>
+        /// One drop-down a box, kept until the box goes: Mono still holds a closed drop-down.
+        /// </summary>
         private void ShowCalendar()
         {
-            var calendar = new MonthCalendar { MaxSelectionCount = 1 };
+            if (dropDown == null)
+            {
+                calendar = new MonthCalendar { MaxSelectionCount = 1 };
+                dropDown = new ToolStripDropDown { Padding = Padding.Empty };
+                dropDown.Items.Add(new ToolStripControlHost(calendar) { Margin = Padding.Empty, Padding = Padding.Empty });
+                calendar.DateSelected += (sender, e) =>
+                {
+                    Text = e.Start.ToString("yyyy-MM-dd");
+                    dropDown.Close();
+                };
+            }
             if (DateTime.TryParse(Text, out var date))
                 calendar.SetDate(date);
-            var dropDown = new ToolStripDropDown { Padding = Padding.Empty };
-            dropDown.Items.Add(new ToolStripControlHost(calendar) { Margin = Padding.Empty, Padding = Padding.Empty });
-            calendar.DateSelected += (sender, e) =>
-            {
-                Text = e.Start.ToString("yyyy-MM-dd");
-                dropDown.Close();
-            };
-            dropDown.Closed += (sender, e) => BeginInvoke(new Action(dropDown.Dispose));
             dropDown.Show(this, 0, Height);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                dropDown?.Dispose();
+            base.Dispose(disposing);
         }
     }
 }

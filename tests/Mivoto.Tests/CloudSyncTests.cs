@@ -304,8 +304,8 @@ namespace Mivoto.Tests
                                     save.PerformClick();
                             };
                             timer.Start();
-                            // The saved file is then shown in Explorer, which is not here.
-                            Assert.Throws<Win32Exception>(() => Field<ToolStripMenuItem>("_saveToCsv").PerformClick());
+                            // The saved file is then shown in Explorer, which is not here: that is logged.
+                            Field<ToolStripMenuItem>("_saveToCsv").PerformClick();
                         }
                         var csv = Path.Combine(_dir, "同期エラーリスト.csv");
                         var lines = File.ReadAllLines(csv);

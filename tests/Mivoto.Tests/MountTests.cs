@@ -216,7 +216,7 @@ namespace Mivoto.Tests
         }
 
         [Fact]
-        public void PreferencesAndAboutOpen()
+        public void PreferencesAboutWebPagesAndHelpOpen()
         {
             using (var server = Server())
             {
@@ -227,6 +227,9 @@ namespace Mivoto.Tests
                     {
                         Assert.Equal(new[] { "MountWayForm:" }, Dialogs(form, () => Menu(form, "preferencesMenuItem").PerformClick()));
                         Assert.Equal(new[] { "AboutForm:" }, Dialogs(form, () => Menu(form, "aboutMenuItem").PerformClick()));
+                        // No browser here: a web page and the help say so, and the window stays.
+                        foreach (var item in new[] { "userFileMenuItem", "helpMenuItem" })
+                            Assert.Equal(new[] { "MessageBoxForm:ブラウザーを開くことができません。" }, Dialogs(form, () => Menu(form, item).PerformClick()));
                     }
                 });
             }

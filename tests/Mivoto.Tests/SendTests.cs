@@ -66,6 +66,8 @@ namespace Mivoto.Tests
             prepare?.Invoke(form);
             form.Show();
             PumpUntil(() => Find<Panel>(form, "panelInput").Visible, "the send form ready");
+            // Add waits for an address.
+            Assert.False(Find<Button>(form, "addThisEmail").Enabled);
             return form;
         }
 

@@ -290,7 +290,7 @@ namespace Mivoto.Tests
         }
 
         [Fact]
-        public void TheLogCollectorZipsTheLogFolderAndItsEncryptedArchiveIsNoPlainZip()
+        public void TheLogCollectorZipsTheLogFolderAndItsEncryptedArchiveIsNoPlainZipAndTellsWhenNoMailerStarts()
         {
             var root = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             var logDir = Directory.CreateDirectory(Path.Combine(root, "Logs")).FullName;
@@ -308,11 +308,12 @@ namespace Mivoto.Tests
                     {
                         form.Show();
                         var logs = (ListView)form.Controls.Find("logs", true).Single();
-                        // Today's log is chosen at the start; the Windows event logs (wevtutil) are not for this system.
-                        Assert.Equal(new[] { $"Mivoto {DateTime.Today:yyyy-MM-dd}.log" },
-                            logs.Items.Cast<ListViewItem>().Where(i => i.Checked && i.Text.EndsWith(".log")).Select(i => i.Text));
+                        // Today's log is chosen at the start, with the Windows event logs, which wevtutil
+                        // can't export here: they are left out of the zip.
+                        Assert.Equal(new[] { "アプリケーション ログ", "システム ログ", $"Mivoto {DateTime.Today:yyyy-MM-dd}.log" },
+                            logs.Items.Cast<ListViewItem>().Where(i => i.Checked).Select(i => i.Text));
                         foreach (ListViewItem item in logs.Items)
-                            item.Checked = item.Text.EndsWith(".log");
+                            item.Checked |= item.Text.EndsWith(".log");
 
                         // Only the save dialog opens: no error message.
                         Assert.Single(Click(form, "makeZip", "Save"));
@@ -331,6 +332,10 @@ namespace Mivoto.Tests
                             plain.Position = 0;
                             Assert.Equal(Entries(new MemoryStream(zip)), Entries(plain));
                         }
+
+                        // No mailer here (no MAPI32.DLL): the mail button says so once the zip is made.
+                        Assert.Equal(new[] { "MessageBoxForm:" + strings.MailerLaunchFailed },
+                            MountTests.Dialogs(form, () => ((Button)form.Controls.Find("mailZip", true).Single()).PerformClick()));
                     }
                 });
             }
