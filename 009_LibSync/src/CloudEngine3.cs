@@ -805,9 +805,11 @@ namespace LibSync
                         }
 
                         // On-demand population is re-enabled and the item is marked in sync in a
-                        // single update.
+                        // single update; the file's old data is dropped, so that the next open
+                        // fetches the changed one.
                         var flags = CF_UPDATE_FLAGS.CF_UPDATE_FLAG_ENABLE_ON_DEMAND_POPULATION |
-                                    CF_UPDATE_FLAGS.CF_UPDATE_FLAG_MARK_IN_SYNC;
+                                    CF_UPDATE_FLAGS.CF_UPDATE_FLAG_MARK_IN_SYNC |
+                                    CF_UPDATE_FLAGS.CF_UPDATE_FLAG_DEHYDRATE;
 
                         var metaOffset = (uint)Marshal.OffsetOf<CF_PLACEHOLDER_BASIC_INFO>(nameof(CF_PLACEHOLDER_BASIC_INFO.FileIdentity));
                         var fileIdentityLen = (uint)fileId.Length;

@@ -205,7 +205,7 @@ namespace Mivoto.Tests
         }
 
         [Fact]
-        public async Task OpeningAPlaceholderFillsItAndNewAndChangedFilesGoToTheServer()
+        public async Task OpeningAPlaceholderFillsItWithTheServersLatestAndNewAndChangedFilesGoToTheServerOnce()
         {
             using (var server = new TestServer())
             {
@@ -214,13 +214,31 @@ namespace Mivoto.Tests
                 {
                     CloudFilter.Open(Local("Alpha", "a.txt"));
                     Assert.Equal("hello", File.ReadAllText(Local("Alpha", "a.txt")));
+                    // Changed on the service: a full pass drops the old data, and the next open fetches the new.
+                    File.WriteAllText(Path.Combine(server.DataDir, "Alpha", "a.txt"), "hello again");
+                    engine.TriggerFullSync();
+                    Until(() =>
+                    {
+                        CloudFilter.Open(Local("Alpha", "a.txt"));
+                        return File.ReadAllText(Local("Alpha", "a.txt")) == "hello again";
+                    }, "the service's change");
 
+                    // Each new file is uploaded once: the placeholder made of one cancels no upload that follows.
+                    var uploads = new List<string>();
+                    var config = NLog.LogManager.Configuration ?? new NLog.Config.LoggingConfiguration();
+                    config.AddRule(NLog.LogLevel.Info, NLog.LogLevel.Fatal, new NLog.Targets.MethodCallTarget("uploads", (e, _) => uploads.Add(e.FormattedMessage)), "CloudSyncEngine.Upload");
+                    NLog.LogManager.Configuration = config;
                     File.WriteAllText(Local("Alpha", "new.txt"), "new");
                     File.WriteAllText(Local(Strings2.マイフォルダ, "memo.txt"), "mine");
+                    foreach (var name in new[] { "x1.bin", "x2.bin" })
+                        File.WriteAllBytes(Local("Alpha", name), new byte[8 << 20]);
                     CloudFilter.Write(Local("Alpha", "a.txt"), Encoding.UTF8.GetBytes("changed"));
                     Until(() => InfoOf(engine, Local("Alpha", "new.txt"))?.Id == server.Web.IdOf("Alpha/new.txt"), "the upload");
                     Assert.Equal("new", ServerText(server, "Alpha/new.txt"));
                     Until(() => ServerText(server, ".home/alice/memo.txt") == "mine", "the upload into My folder");
+                    Until(() => InfoOf(engine, Local("Alpha", "x1.bin"))?.Id != null && InfoOf(engine, Local("Alpha", "x2.bin"))?.Id != null, "the larger uploads");
+                    NLog.LogManager.Configuration.RemoveTarget("uploads");
+                    Assert.Equal(4, uploads.Count(m => m.StartsWith("新規ファイル")));
                     Until(() => ServerText(server, "Alpha/a.txt") == "changed", "the change");
                     Assert.Contains(server.Web.Events(), e => (string)e["action"] == "modify");
                     session.Cancel();

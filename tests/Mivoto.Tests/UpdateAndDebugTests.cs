@@ -15,6 +15,8 @@ using Mivoto.Forms.Sparkle;
 using Mivoto.Usecases;
 using Mivoto.Util;
 using Mivoto.Util.Sparkle;
+using NLog;
+using NLog.Targets;
 using UIParts.SparklePages;
 using Xunit;
 using static Mivoto.Tests.TestServer;
@@ -176,6 +178,11 @@ namespace Mivoto.Tests
                 var client = server.NewClient(withMacCli: m => macCli = m);
                 Connect(client, new ConnInfo { Host = "localhost", U = "alice", P = "s3cret" });
                 LoggingSetup.Start(macCli);
+                // A rule another part adds, as OnDemandConnector does for the status window (CloudSync*).
+                var synced = new List<string>();
+                var config = LogManager.Configuration;
+                config.AddRule(LogLevel.Info, LogLevel.Fatal, new MethodCallTarget("synced", (e, _) => synced.Add(e.FormattedMessage)), "CloudSync*");
+                LogManager.Configuration = config;
                 string Log() => string.Concat(Directory.GetFiles(logDir).Select(File.ReadAllText));
                 var usersMe = $"GET http://127.0.0.1:{server.Web.Port}/users/me";
                 try
@@ -210,6 +217,10 @@ namespace Mivoto.Tests
                             Find<CheckBox>(form, "recordRestAPIAccessCheck").Checked = true;
                             CallApi();
                             Assert.Equal(log, Log());
+
+                            // The switch changed the file log only: the other rule still gets its messages.
+                            LogManager.GetLogger("CloudSync").Info("a pass");
+                            Assert.Equal(new[] { "a pass" }, synced);
                         }
                     });
                 }
@@ -217,6 +228,7 @@ namespace Mivoto.Tests
                 {
                     settings.RecordLog = settings.RecordRestAPIAccess = false;
                     settings.Save();
+                    LogManager.Configuration.RemoveTarget("synced");
                     settings["LogDirPath"] = logDirPath;
                 }
             }

@@ -41,11 +41,13 @@ namespace Mivoto.Util
         /// <summary>
         /// With RecordLog, every message from Debug up goes to one file a day in LogDirPath, named
         /// with its date (yyyy-MM-dd, which the log collector picks by); without it nothing is written.
+        /// Only the file log changes: the rules other parts add (OnDemandConnector's) stay.
         /// </summary>
         private static void Apply(MacCli macCli)
         {
             var settings = Properties.Settings.Default;
-            var config = new LoggingConfiguration();
+            var config = LogManager.Configuration ?? new LoggingConfiguration();
+            config.RemoveTarget("file");
             if (settings.RecordLog)
                 config.AddRule(LogLevel.Debug, LogLevel.Fatal, new FileTarget("file")
                 {

@@ -1139,6 +1139,9 @@ namespace Mivoto.Util.CloudSync3
                                         }),
                                         uploaded.size ?? 0,
                                         DateTime.Parse(uploaded.modified_at));
+                                    // As after the other placeholder writes: the notices of this
+                                    // one are still filtered out, and cancel no upload that follows.
+                                    await Task.Delay(100);
                                 }
                             }
                             catch (IOException ex)
