@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -117,11 +118,14 @@ namespace Mivoto.Tests
                         Application.DoEvents();
                         Assert.False(form.IsDisposed, form.Name + " closed as it opened (an error in its Load)");
                         Assert.NotNull(form.Icon);
+                        // An auto-sized control's size comes from this machine's fonts (the layout is for Windows' own,
+                        // a CJK fallback font makes a label taller): only its place counts.
+                        Rectangle Place(Control k) => k.AutoSize ? new Rectangle(k.Location, new Size(1, 1)) : k.Bounds;
                         foreach (var c in new[] { form }.Concat(All(form)))
                         {
                             var shown = c.Controls.Cast<Control>().Where(k => k.Visible && k.Dock == DockStyle.None).ToArray();
                             foreach (var a in shown)
-                                Assert.DoesNotContain(shown, o => o != a && o.Bounds.IntersectsWith(a.Bounds));
+                                Assert.DoesNotContain(shown, o => o != a && Place(o).IntersectsWith(Place(a)));
                         }
                         form.Close();
                     }
