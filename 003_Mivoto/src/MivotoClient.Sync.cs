@@ -71,12 +71,12 @@ namespace Mivoto
 
         public void DeleteFile(string id)
         {
-            CallAsync<NoJsonResponseFromServer>(new BaseRequest("/files/{id}").Path("id", Utenc.UrlEncode(id)).Delete()).GetAwaiter().GetResult();
+            Call<NoJsonResponseFromServer>(new BaseRequest("/files/{id}").Path("id", Utenc.UrlEncode(id)).Delete());
         }
 
         public void DeleteFolder(string id)
         {
-            CallAsync<NoJsonResponseFromServer>(new BaseRequest("/folders/{id}").Path("id", Utenc.UrlEncode(id)).Delete()).GetAwaiter().GetResult();
+            Call<NoJsonResponseFromServer>(new BaseRequest("/folders/{id}").Path("id", Utenc.UrlEncode(id)).Delete());
         }
 
         public Task<Item> MoveRenameFileAsync(string id, string parentId = null, string newName = null)
