@@ -215,12 +215,15 @@ namespace ConnectRelay
                 // When the client side ends, closing the destination socket makes the other
                 // direction's Receive fail or return, so both threads finish and the Joins return.
                 Stream(p.via, p.path, p, true);
-                p.path.Close();
             }
             catch (Exception e)
             {
                 lock (lck)
                     te.WriteLine("{0} ERROR {1}", p, e.Message);
+            }
+            finally
+            {
+                p.path.Close();
             }
 
         }
@@ -231,12 +234,15 @@ namespace ConnectRelay
             try
             {
                 Stream(p.path, p.via, p, false);
-                p.via.Close();
             }
             catch (Exception e)
             {
                 lock (lck)
                     te.WriteLine("{0} ERROR {1}", p, e.Message);
+            }
+            finally
+            {
+                p.via.Close();
             }
 
         }
