@@ -207,9 +207,13 @@ namespace Unpax.Utils {
 			try {
 				// The low byte of the handle selects the slot; closing frees it for reuse.
 				fileEntities[file.ToInt32() & 0xFF].file.Close();
+			}
+			catch (Exception ex) {
+				errorOnNative = ex;
+			}
+			finally {
 				fileEntities[file.ToInt32() & 0xFF] = null;
 			}
-			catch { }
 		}
 
 		private IntPtr writeFileData(IntPtr file, IntPtr size, IntPtr buffer) {
