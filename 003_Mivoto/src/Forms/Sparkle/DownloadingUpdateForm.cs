@@ -51,10 +51,13 @@ namespace Mivoto.Forms.Sparkle
 
         void IDownloadProgress.OnDownloadProgressChanged(object sender, ItemDownloadProgressEventArgs args)
         {
-            // The percentage is read through the ProgressChangedEventArgs base type.
-            _page.Percent = ((ProgressChangedEventArgs)args).ProgressPercentage;
-            _page.SetProgressText(args.BytesReceived, args.TotalBytesToReceive);
-            this.Update();
+            _runOnItsThread(() =>
+            {
+                // The percentage is read through the ProgressChangedEventArgs base type.
+                _page.Percent = ((ProgressChangedEventArgs)args).ProgressPercentage;
+                _page.SetProgressText(args.BytesReceived, args.TotalBytesToReceive);
+                this.Update();
+            });
         }
 
         void IDownloadProgress.FinishedDownloadingFile(bool isDownloadedFileValid)
