@@ -248,8 +248,22 @@ namespace Mivoto
             ReturnToLoginPage();
         }
 
+        private void EnsureConnInfo()
+        {
+            if (connInfo == null)
+                connInfo = new ConnInfo()
+                {
+                    U = loginPage.Account,
+                    P = loginPage.Password,
+                    Team = loginPage.TeamAccount,
+                    Host = loginPage.Domain,
+                    AllowRe = false
+                };
+        }
+
         private void OneTimePage_OnLoginClick(object sender, EventArgs e)
         {
+            EnsureConnInfo();
             connInfo.C = oneTimePage.AuthCode;
             client.Conn2Mivoto(connInfo);
             this.SetActivePage(loadingWithProgressPage);
@@ -257,6 +271,7 @@ namespace Mivoto
 
         private void OneTimePage_OnRequestAuthCodeAgain(object sender, EventArgs e)
         {
+            EnsureConnInfo();
             connInfo.C = null;
             client.Conn2Mivoto(connInfo);
             this.SetActivePage(loadingWithProgressPage);
@@ -400,6 +415,7 @@ namespace Mivoto
 
         private void ContinueLogin()
         {
+            EnsureConnInfo();
             connInfo.C = null;
             connInfo.ForceSkipAuth = true;
             client.Conn2Mivoto(connInfo);
