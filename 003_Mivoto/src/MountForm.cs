@@ -769,7 +769,9 @@ namespace Mivoto {
 
         private void MountForm_FormClosing(object sender, FormClosingEventArgs e) {
             // The per-project auto-connect options are written back only when the form closes.
-            PSt.SaveJson<Mivoto.Models.AutoMountOptions>("AutoMountOptions", autoMountOptions);
+            if(autoMountOptions != null) {
+                PSt.SaveJson<Mivoto.Models.AutoMountOptions>("AutoMountOptions", autoMountOptions);
+            }
         }
 
         private void buttonDriveLetter_Click(object sender, EventArgs e) {
