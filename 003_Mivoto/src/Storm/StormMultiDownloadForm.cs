@@ -329,7 +329,7 @@ namespace Mivoto.Storm
 
 		private void cancelMe_Click(object sender, EventArgs e)
 		{
-			if ((this.menu?.SourceControl as StormUploadStatusControl) is StormUploadStatusControl r && r.Tag is UpJob uc)
+			if ((this.menu?.SourceControl as StormUploadStatusControl) is StormUploadStatusControl r && r.Tag is DownloadJob uc)
 			{
 				uc.Cancel();
 			}
