@@ -50,9 +50,9 @@ namespace Mivoto.Usecases.CloudSync
             bool IsFileOffline(string fileOrFolderPath)
             {
                 var flags = Kernel32.GetFileAttributes(fileOrFolderPath);
-                // -2 is what the code checks for as an error return from GetFileAttributes, and it
+                // -1 (INVALID_FILE_ATTRIBUTES) is the error return from GetFileAttributes, and it
                 // is treated as not offline.
-                if ((int)flags == -2)
+                if ((int)flags == -1)
                 {
                     return false;
                 }
