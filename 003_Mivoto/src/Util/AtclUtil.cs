@@ -356,7 +356,7 @@ namespace Mivoto.Util
             try
             {
                 // ReSharper disable once MethodSupportsCancellation
-                task.Wait();
+                task.Wait(token);
             }
             catch (AggregateException e)
             {
@@ -399,6 +399,10 @@ namespace Mivoto.Util
 
             // ReSharper disable once EmptyGeneralCatchClause
             try { launchableWorkers.Release(); } catch (SemaphoreFullException) { }
+
+            bool pending;
+            lock (actions) { pending = actions.Any(); }
+            if (pending && launchableWorkers.WaitOne(0)) { Task.Run(new Action(AwaitTasks)); }
         }
 
         public void Clear()
