@@ -750,7 +750,7 @@ namespace Mivoto.Util.CloudSync3
             {
                 var find = node.Find(key);
                 if (find != null) {
-                    if (key == "*") {
+                    if (find.Find("*") != null) {
                         return PassAll;
                     }
                     else {
