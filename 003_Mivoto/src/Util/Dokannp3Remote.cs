@@ -197,9 +197,9 @@ namespace Mivoto.Util {
                     // entries, the exception that follows is caught below.
                     using (var reg = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\services\dokannp3\Map", true)) {
                         foreach (string target in maps) {
-                            // DeleteValue throws if the value is already gone, which stops the
-                            // loop and leaves maps uncleared until the next call.
-                            reg.DeleteValue(target);
+                            // A value that is already gone is skipped, so a repeated entry does
+                            // not stop the loop.
+                            reg.DeleteValue(target, false);
                             if (helper != null)
                                 helper.DetachMap(target);
                         }
