@@ -15,7 +15,7 @@ namespace Mivoto.Util.Resume
         /// </summary>
         public ContentRangeParser(string text)
         {
-            var m = Regex.Match(text, @"^bytes\s+(?<from>\d+)-(?<to>\d+)");
+            var m = Regex.Match(text ?? string.Empty, @"^bytes\s+(?<from>\d+)-(?<to>\d+)");
             if (m.Success)
             {
                 Valid = true;
