@@ -46,7 +46,7 @@ namespace Mivoto.Util.Resume
         /// are used.
         /// </summary>
         string nextFile => LocalFiles[LocalFileIndex].FilePath;
-        string nextParentId => LocalFiles[LocalFileIndex].ParentId;
+        string nextParentId => LocalFiles[LocalFileIndex].ParentId ?? ParentId;
 
         [JsonIgnore]
         public UpJob Reporter { get; internal set; }
@@ -366,6 +366,12 @@ namespace Mivoto.Util.Resume
                 // Relative paths keep the top folder name because the prefix is the parent of
                 // SourceFile.
                 await WalkDir(SourceFile, Path.GetDirectoryName(SourceFile));
+            }
+
+            LocalFileIndex = LocalFiles.FindIndex(it => !it.IsDir);
+            if (LocalFileIndex < 0)
+            {
+                throw new InvalidOperationException("アップロードするファイルが見つかりません: " + SourceFile);
             }
         }
 
