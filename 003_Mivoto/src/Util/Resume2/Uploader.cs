@@ -58,8 +58,8 @@ namespace Mivoto.Util.Resume2
                 save.SaveRoot(upRoot);
             }
 
-            // As in the Downloader, a file that failed in an earlier run is not tried again.
-            var upFilesToWork = upRoot.Files.Where(it => !it.Done && it.NumFailed == 0).ToArray();
+            // As in the Downloader, a file that failed in an earlier run is tried again.
+            var upFilesToWork = upRoot.Files.Where(it => !it.Done).ToArray();
             upRoot.UploadStartingWith.OnNext(upFilesToWork);
             foreach (var upFile in upFilesToWork)
             {

@@ -57,9 +57,9 @@ namespace Mivoto.Util.Resume2.DL
 				save.SaveRoot(downRoot);
 			}
 
-			// Files that already failed once are skipped here, so a failure is not retried within
-			// this list.
-			var upFilesToWork = downRoot.Files.Where(it => !it.Success && it.NumFailed == 0).ToArray();
+			// Files that already succeeded are skipped here; files that failed before are tried
+			// again within this list.
+			var upFilesToWork = downRoot.Files.Where(it => !it.Success).ToArray();
 			downRoot.DownloadStartingWith.OnNext(upFilesToWork);
 			foreach (var upFile in upFilesToWork)
 			{
