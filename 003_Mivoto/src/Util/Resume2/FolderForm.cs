@@ -92,7 +92,7 @@ namespace Mivoto.Util.Resume2
                     new ViewSet
                     {
                         Dispose =
-                            observableCollection.Amb()
+                            observableCollection.Merge()
                                 .Take(1)
                                 .Subscribe(_ =>
                                 {

@@ -67,7 +67,7 @@ namespace Mivoto.Util.Resume2.DL
                             upRoot.Stage.Skip(1).Take(1).Select(_ => Unit.Default)
                             .Materialize().Where(it => it.Kind == NotificationKind.OnNext).SelectMany(it => it.ToObservable()),
                         }
-                        .Amb()
+                        .Merge()
                         .Take(1)
                         .Subscribe(_ =>
                         {
