@@ -171,8 +171,8 @@ namespace Mivoto.Util.Resume2
 
         /// <summary>
         /// When all roots are done, Max and Current both equal the count (3 done gives 3/3).
-        /// Otherwise Current is the number still pending, so 5 roots with 2 done gives Max 5,
-        /// Current 3.
+        /// Otherwise Current is the number done, so 5 roots with 2 done gives Max 5,
+        /// Current 2.
         /// </summary>
         private void UpdateTotalProgress()
         {
@@ -190,7 +190,7 @@ namespace Mivoto.Util.Resume2
             else
             {
                 this.totalStatus.Max = roots.Count();
-                this.totalStatus.Current = roots.Count(one => !one.Done);
+                this.totalStatus.Current = roots.Count(one => one.Done);
 
                 this.closeBtn.Hide();
                 this.cancelAllBtn.Show();
