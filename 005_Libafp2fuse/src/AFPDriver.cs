@@ -94,8 +94,8 @@ namespace Libafp2fuse
             // Splits on the first ':' only, so the password may contain ':'. A missing password
             // becomes "".
             var auth = uri.UserInfo.Split(new char[] { ':' }, 2);
-            this.U = auth[0];
-            this.P = auth.Length >= 2 ? auth[1] : "";
+            this.U = Uri.UnescapeDataString(auth[0]);
+            this.P = auth.Length >= 2 ? Uri.UnescapeDataString(auth[1]) : "";
             var ip = IPAddress.None;
             if (!IPAddress.TryParse(uri.Host, out ip))
             {
@@ -1783,6 +1783,10 @@ namespace Libafp2fuse
             else if (res.pack.ErrorCode == -5031)
             {
                 throw new NotWritableException();
+            }
+            else if (res.pack.ErrorCode != 0)
+            {
+                AFPDriver.ReportUtil.Fail(Logger, res);
             }
         }
 
