@@ -1,8 +1,8 @@
 namespace Libafp2fuse
 {
     /// <summary>
-    /// Values are not in numeric order. kFPGetIcon and kFPGetIconInfo both equal 51, so converting
-    /// 51 to a name cannot tell them apart.
+    /// Values are not in numeric order. kFPGetIcon is 51 and kFPGetIconInfo is 52, so each
+    /// number converts back to a single name.
     /// </summary>
     public enum AfpCommandNumbers
     {
@@ -39,7 +39,7 @@ namespace Libafp2fuse
         kFPGetFileDirParms = 34,
         kFPGetForkParms = 14,
         kFPGetIcon = 51,
-        kFPGetIconInfo = 51,
+        kFPGetIconInfo = 52,
         kFPGetSessionToken = 64,
         kFPGetSrvrInfo = 15,
         kFPGetSrvrMsg = 38,
