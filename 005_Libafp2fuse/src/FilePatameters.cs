@@ -234,11 +234,11 @@ namespace Libafp2fuse
     class UtPadding
     {
         /// <summary>
-        /// Tests the stream length, not its position, to decide whether one pad byte follows.
+        /// Tests the stream position to decide whether one pad byte follows.
         /// </summary>
         public static void Read2(Stream os)
         {
-            if ((1 & os.Length) != 0)
+            if ((1 & os.Position) != 0)
             {
                 os.Seek(1, SeekOrigin.Current);
             }
