@@ -238,6 +238,7 @@ namespace MivotoServer
             w.U16(0);                                   // no volume icon
             w.U16(0x20 | 0x80);                         // TCP/IP, reconnect
             w.Pstr(ServerName, MacEnc);
+            if (w.Length % 2 != 0) w.U8(0);             // pad to an even offset
             w.U16(0);                                   // no signature, addresses, directory names
             w.U16(0);
             w.U16(0);
