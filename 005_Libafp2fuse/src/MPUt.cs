@@ -202,7 +202,7 @@ namespace Libafp2fuse
 		/// </summary>
 		public bool IsChildOf(MPUt child)
 		{
-			return child != null && child.fp.StartsWith(fp + "\0");
+			return child != null && (fp.Length == 0 ? child.fp.Length != 0 : child.fp.StartsWith(fp + "\0"));
 		}
 
 		/// <summary>
