@@ -338,7 +338,7 @@ namespace Libms2 {
             try {
                 response = (HttpWebResponse)request.GetResponse();
             } catch(WebException err) {
-                airbrake.NotifyAsync(err, null, Sharpbrake.Client.Model.Severity.Warning);
+                airbrake?.NotifyAsync(err, null, Sharpbrake.Client.Model.Severity.Warning);
                 // Typed two-factor and account errors are raised only when the caller opted in;
                 // otherwise every failure becomes CommException.
                 if (v1.Auth2Support)
@@ -568,7 +568,7 @@ namespace Libms2 {
             }
             catch (WebException err)
             {
-                airbrake.NotifyAsync(err, null, Sharpbrake.Client.Model.Severity.Warning);
+                airbrake?.NotifyAsync(err, null, Sharpbrake.Client.Model.Severity.Warning);
                 _refreshTokenLogger.Warn(err, "Failure");
                 // Normally throws a typed exception itself; the following throw covers the
                 // compiler's need for an exit path.
