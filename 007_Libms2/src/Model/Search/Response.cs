@@ -83,17 +83,17 @@ namespace Libms2.Model.Search
         /// <summary>
         /// 指定したitemがmy_folderもしくはその子供かどうかの判定
         /// </summary>
-        public bool IsBelongsToMyFolderOrDescendant => volumes.Count == 0;
+        public bool IsBelongsToMyFolderOrDescendant => volumes == null || volumes.Count == 0;
 
         /// <summary>
         /// 指定したitemがprojectかどうかの判定
         /// </summary>
-        public bool IsProjectFolder => IsFolder && volumes.Count != 0;
+        public bool IsProjectFolder => IsFolder && volumes != null && volumes.Count != 0;
 
         /// <summary>
         /// 指定したitemがprojectかそれの子会子供かどうかの判定
         /// </summary>
-        public bool IsBelongsToProjectFolder => volumes.Count != 0;
+        public bool IsBelongsToProjectFolder => volumes != null && volumes.Count != 0;
     }
 
     public class Response
