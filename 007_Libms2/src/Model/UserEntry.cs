@@ -31,6 +31,10 @@ namespace Libms2.Model
         /// </summary>
         public string getUserId()
         {
+            if (id != null && account_id != null)
+            {
+                return account_id;
+            }
             return id;
         }
 
