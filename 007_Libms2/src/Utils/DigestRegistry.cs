@@ -20,14 +20,14 @@ namespace Libms2.Utils
         public static void Put(OnlyAccountNotEmail account, string teamAccount, string domain, string digest)
         {
             Directory.CreateDirectory(digestsDir);
-            var fileName = Convert.ToBase64String(Encoding.UTF8.GetBytes($"{domain}/{account}"));
+            var fileName = Convert.ToBase64String(Encoding.UTF8.GetBytes($"{domain}/{account}")).Replace('/', '_');
             var it = new DigestModel { digest = digest };
             File.WriteAllText(Path.Combine(digestsDir, fileName), Convert.ToBase64String(Encoding.UTF8.GetBytes(Newtonsoft.Json.JsonConvert.SerializeObject(it))));
         }
         public static string Get(OnlyAccountNotEmail account, string teamAccount, string domain)
         {
             Directory.CreateDirectory(digestsDir);
-            var fileName = Convert.ToBase64String(Encoding.UTF8.GetBytes($"{domain}/{account}"));
+            var fileName = Convert.ToBase64String(Encoding.UTF8.GetBytes($"{domain}/{account}")).Replace('/', '_');
             var file = Path.Combine(digestsDir, fileName);
             if (File.Exists(file))
             {
