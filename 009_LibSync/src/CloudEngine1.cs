@@ -72,7 +72,7 @@ namespace LibSync
                         SyncRootIdentityLength = 0,
                         FileIdentity = IntPtr.Zero,
                         FileIdentityLength = 0,
-                        ProviderId = Guid.NewGuid(),
+                        ProviderId = providerId,
                     },
                     new Vanara.PInvoke.CldApi.CF_SYNC_POLICIES
                     {
