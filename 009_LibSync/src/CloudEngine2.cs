@@ -221,6 +221,7 @@ namespace LibSync
                 // chunk of 4096 bytes, the next request starts at 4096 with a length of 5904.
                 while (0 < length)
                 {
+                    var lengthBefore = length;
                     try
                     {
                         await cloudCallback.FetchDataAsync(new FetchDataArg
@@ -335,6 +336,8 @@ namespace LibSync
                                 }
                             }
                         });
+                        if (length == lengthBefore)
+                            throw new System.IO.EndOfStreamException();
                     }
                     catch (Exception ex)
                     {
@@ -381,10 +384,11 @@ namespace LibSync
 
             async Task HandleNotifyDeleteAsync(byte[] fileIdentity, string rootPrefix, string clientPath, Action<int> reply)
             {
-                // When no delete handler is set, this returns without calling reply, so no
-                // acknowledgement is sent here.
+                // When no delete handler is set, the delete is acknowledged as successful and
+                // this returns.
                 if (cloudCallback.DeleteAsync is null)
                 {
+                    reply(0);
                     return;
                 }
                 try
@@ -408,10 +412,11 @@ namespace LibSync
             async Task HandleNotifyRenameAsync(byte[] fileIdentity, string rootPrefix, string clientPath,
                 CF_CALLBACK_PARAMETERS.RENAME Rename, Action<int> reply)
             {
-                // When no rename handler is set, this returns without calling reply, the same as
-                // for deletes.
+                // When no rename handler is set, the rename is acknowledged as successful, the
+                // same as for deletes.
                 if (cloudCallback.RenameAsync is null)
                 {
+                    reply(0);
                     return;
                 }
                 try
