@@ -96,6 +96,31 @@ namespace Mivoto.Tests
         }
 
         [Fact]
+        public void TheStartsConnectionWithTheStoredAccountTakesTheOneTimeCodeOfTheLoginWindow()
+        {
+            using (var server = new TestServer())
+                OnUiThread(() =>
+                {
+                    var client = server.NewClient();
+                    using (var form = new LoginForm(null, Airbrake, client))
+                    {
+                        // As at the start: the window shows the stored account while it connects.
+                        form.Show();
+                        var login = Find<LoginPage>(form, "loginPage");
+                        login.Domain = "localhost";
+                        login.SetAccountPassword("bob", "b0b");
+                        client.Conn2Mivoto(new ConnInfo { Host = "localhost", U = "bob", P = "b0b" });
+                        var page = Find<OneTimePage>(form, "oneTimePage");
+                        PumpUntil(() => page.Visible, "the code page");
+                        Find<TextBox>(page, "tbAuthCode").Text = File.ReadAllText(Path.Combine(server.DataDir, ".mivoto", "onetime", "bob"));
+                        Find<Button>(page, "bLogin").PerformClick();
+                        PumpUntil(() => form.IsDisposed, "login done");
+                        Assert.Equal("Bob", client.Me.name);
+                    }
+                });
+        }
+
+        [Fact]
         public void ATeamThatPermitsOnlyItsDevicesAsksAccessForThisOneAndLogsInOncePermitted()
         {
             using (var server = new TestServer(data => data["enterprise"]["device_restriction"] = true))
