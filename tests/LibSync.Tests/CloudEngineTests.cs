@@ -126,19 +126,25 @@ namespace LibSync.Tests
         public async Task HydrateWritesTheBytesOfTheFetchDataCallback()
         {
             var content = Encoding.ASCII.GetBytes("0123456789abcdef");
+            var longerAsked = 0;
             var engine = await ConnectAsync(new CloudCallback
             {
                 FetchDataAsync = async arg =>
                 {
+                    if (Encoding.UTF8.GetString(arg.FileIdentity) == "longer")
+                        longerAsked++;
                     if (Encoding.UTF8.GetString(arg.FileIdentity) == "broken")
                         throw new IOException("download failed");
-                    // Two chunks: the second request starts where the first one ended.
-                    var length = (int)Math.Min(arg.Length, 10);
-                    arg.TransferData(content.AsMemory((int)arg.FileOffset, length));
+                    // Two chunks: the second request starts where the first one ended. Past the
+                    // end of the content nothing is passed.
+                    var length = (int)Math.Min(Math.Min(arg.Length, 10), content.Length - arg.FileOffset);
+                    if (length > 0)
+                        arg.TransferData(content.AsMemory((int)arg.FileOffset, length));
                 },
             });
             engine.CreateInSyncFilePlaceholder(At("data.bin"), Id("data"), content.Length, Time);
             engine.CreateInSyncFilePlaceholder(At("broken.bin"), Id("broken"), 4, Time);
+            engine.CreateInSyncFilePlaceholder(At("longer.bin"), Id("longer"), content.Length + 4, Time);
 
             engine.Hydrate(At("data.bin"));
             Assert.Equal(content, File.ReadAllBytes(At("data.bin")));
@@ -147,6 +153,10 @@ namespace LibSync.Tests
 
             Assert.Throws<Win32Exception>(() => engine.Hydrate(At("broken.bin")));
             Assert.True(engine.IsFileOffline(At("broken.bin")));
+            // A placeholder longer than the server's data fails once a request brings nothing,
+            // rather than asking again and again.
+            Assert.Throws<Win32Exception>(() => engine.Hydrate(At("longer.bin")));
+            Assert.Equal(3, longerAsked);
         }
 
         [Fact]
