@@ -31,6 +31,14 @@ namespace ConnectRelay.Tests
             return port;
         }
 
+        /// <summary>The relay's port, once it listens.</summary>
+        static async Task<TcpClient> Connect(int port)
+        {
+            for (var i = 0; ; i++)
+                try { return new TcpClient("127.0.0.1", port); }
+                catch (SocketException) when (i < 100) { await Task.Delay(100); }
+        }
+
         static string ReadHeader(StreamReader r)
         {
             var sb = new StringBuilder();
@@ -66,11 +74,7 @@ namespace ConnectRelay.Tests
                     }
                 });
 
-                TcpClient client = null;
-                for (var i = 0; client == null; i++)
-                    try { client = new TcpClient("127.0.0.1", relayPort); }
-                    catch (SocketException) when (i < 100) { await Task.Delay(100); }
-                using (client)
+                using (var client = await Connect(relayPort))
                 {
                     var s = client.GetStream();
                     var req = Encoding.ASCII.GetBytes("CONNECT host:1 HTTP/1.0\r\nX-A: 1\r\n\r\n");
@@ -86,6 +90,45 @@ namespace ConnectRelay.Tests
                     Assert.Equal(new byte[] { 9, 8, 7, 0 }, back);
                 }
                 Assert.Equal("CONNECT host:1 HTTP/1.0\r\nX-A: 1\r\n|00-01-FF", await serverSide);
+            }
+            finally
+            {
+                relay.Kill();
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public async Task ADestinationThatResetsTheConnectionEndsTheClientsToo()
+        {
+            var server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            var relayPort = FreePort();
+            var relay = Start($"127.0.0.1 {relayPort} 127.0.0.1 {((IPEndPoint)server.LocalEndpoint).Port}");
+            var answered = new TaskCompletionSource<bool>();
+            try
+            {
+                var serverSide = Task.Run(async () =>
+                {
+                    var c = await server.AcceptSocketAsync();
+                    ReadHeader(new StreamReader(new NetworkStream(c), Encoding.ASCII));
+                    c.Send(Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\n\r\n"));
+                    await answered.Task;
+                    c.LingerState = new LingerOption(true, 0);
+                    c.Close();
+                });
+
+                using (var client = await Connect(relayPort))
+                {
+                    var s = client.GetStream();
+                    s.ReadTimeout = 10000;
+                    var req = Encoding.ASCII.GetBytes("CONNECT host:1 HTTP/1.0\r\n\r\n");
+                    s.Write(req, 0, req.Length);
+                    Assert.Equal("HTTP/1.0 200 OK", ReadHeader(new StreamReader(s, Encoding.ASCII)).Trim());
+                    answered.SetResult(true);
+                    await serverSide;
+                    Assert.Equal(0, s.Read(new byte[1], 0, 1));
+                }
             }
             finally
             {
