@@ -203,6 +203,11 @@ namespace Mivoto.Tests
                         letters.Items.Cast<ToolStripItem>().Single(i => i.Text == "Q:").PerformClick();
                         form.Close();
                     }
+                    // A window opened while mounting is not allowed closes at once and keeps the choice.
+                    client.Enterprise.storage_type = Libms2.Model.Enterprise.ObjectStorage;
+                    using (var form = new MountForm(new ContainerBuilder().Build(), Airbrake, client, new AvatarResolver(), () => new AboutForm()))
+                        form.Show();
+                    client.Enterprise.storage_type = null;
                     using (var form = Open(client))
                     {
                         Select(form, "Beta");
