@@ -15,7 +15,7 @@ namespace Mivoto.Usecases.CloudSync
     {
         private readonly ComparePathUsecase _comparePathUsecase;
         private readonly Lazy<IDeleteTenantSyncData> _deleteTenantSyncData;
-        private readonly Logger _jm3034 = LogManager.GetLogger("JM-3034");
+        private readonly Logger _tenantRemovalLogger = LogManager.GetLogger("JM-3034");
         private readonly ILogger _logger = LogManager.GetCurrentClassLogger();
         public RemoveTenantContentsUsecase(Lazy<IDeleteTenantSyncData> deleteTenantSyncData, ComparePathUsecase comparePathUsecase)
         {
@@ -28,7 +28,7 @@ namespace Mivoto.Usecases.CloudSync
         /// </summary>
         public void RemoveTenantContents(string tenant, string root)
         {
-            _jm3034.Info("ログアウト済みの同期テナント {0} を削除します", tenant);
+            _tenantRemovalLogger.Info("ログアウト済みの同期テナント {0} を削除します", tenant);
             // The tenant's stored sync data is deleted before the folder is touched, and this call
             // is not wrapped in a try.
             _deleteTenantSyncData.Value.DeleteTenantSyncData(tenant);
