@@ -3,7 +3,6 @@ using Mivoto.Usecases;
 using NetSparkleUpdater.Events;
 using NetSparkleUpdater.Interfaces;
 using System;
-using System.ComponentModel;
 using System.Windows.Forms;
 
 namespace Mivoto.Forms.Sparkle
@@ -53,8 +52,7 @@ namespace Mivoto.Forms.Sparkle
         {
             _runOnItsThread(() =>
             {
-                // The percentage is read through the ProgressChangedEventArgs base type.
-                _page.Percent = ((ProgressChangedEventArgs)args).ProgressPercentage;
+                _page.Percent = args.ProgressPercentage;
                 _page.SetProgressText(args.BytesReceived, args.TotalBytesToReceive);
                 this.Update();
             });
