@@ -775,7 +775,7 @@ namespace Mivoto {
         }
 
         private void buttonDriveLetter_Click(object sender, EventArgs e) {
-            driveLetterMenu.Show((System.Windows.Forms.Control) this.buttonDriveLetter, new Point(0, this.buttonDriveLetter.Height));
+            driveLetterMenu.Show(this.buttonDriveLetter, new Point(0, this.buttonDriveLetter.Height));
         }
 
         private void checkBoxAutoConnect_CheckedChanged(object sender, EventArgs e) {
