@@ -47,8 +47,7 @@ namespace Libafp2fuse
             // The server name sits inline between Flags and the later offsets, so it must be read
             // before those offsets.
             ServerName = UtAfp.Read1Str(si);
-            if (si.Position % 2 != 0)
-                si.Position++;
+            UtPadding.Read2(si);
             ServerSignatureOff = br.ReadUInt16();
             NetworkAddressesCountOff = br.ReadUInt16();
             DirectoryNamesCountOff = br.ReadUInt16();
