@@ -349,8 +349,6 @@ namespace Mivoto.Util.Resume
             // Detection starts over each time, so a retried step cannot leave duplicate entries.
             LocalFiles.Clear();
 
-            LocalFileIndex = 0;
-
             if (File.Exists(SourceFile))
             {
                 LocalFiles.Add(new LocalFile
