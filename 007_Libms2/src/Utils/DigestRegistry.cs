@@ -20,21 +20,26 @@ namespace Libms2.Utils
         public static void Put(OnlyAccountNotEmail account, string teamAccount, string domain, string digest)
         {
             Directory.CreateDirectory(digestsDir);
-            var fileName = Convert.ToBase64String(Encoding.UTF8.GetBytes($"{domain}/{account}")).Replace('/', '_');
             var it = new DigestModel { digest = digest };
-            File.WriteAllText(Path.Combine(digestsDir, fileName), Convert.ToBase64String(Encoding.UTF8.GetBytes(Newtonsoft.Json.JsonConvert.SerializeObject(it))));
+            File.WriteAllText(FileOf(account, domain), Convert.ToBase64String(Encoding.UTF8.GetBytes(Newtonsoft.Json.JsonConvert.SerializeObject(it))));
         }
         public static string Get(OnlyAccountNotEmail account, string teamAccount, string domain)
         {
             Directory.CreateDirectory(digestsDir);
-            var fileName = Convert.ToBase64String(Encoding.UTF8.GetBytes($"{domain}/{account}")).Replace('/', '_');
-            var file = Path.Combine(digestsDir, fileName);
+            var file = FileOf(account, domain);
             if (File.Exists(file))
             {
                 return JsonConvert.DeserializeObject<DigestModel>(Encoding.UTF8.GetString(Convert.FromBase64String(File.ReadAllText(file)))).digest;
             }
             return null;
         }
+
+        /// <summary>
+        /// The digest's file: Base64 of "domain/account", with '/' (a Base64 digit) as '_' so that
+        /// the name stays in the folder.
+        /// </summary>
+        private static string FileOf(OnlyAccountNotEmail account, string domain) =>
+            Path.Combine(digestsDir, Convert.ToBase64String(Encoding.UTF8.GetBytes($"{domain}/{account}")).Replace('/', '_'));
 
         public static void Clear()
         {
