@@ -248,18 +248,24 @@ namespace Mivoto
             ReturnToLoginPage();
         }
 
+        /// <summary>
+        /// A connection that this window did not start (the start's, with the stored account) is
+        /// continued with what the login page shows, as a login click would.
+        /// </summary>
         private void EnsureConnInfo()
         {
             if (connInfo == null)
-                connInfo = new ConnInfo()
-                {
-                    U = loginPage.Account,
-                    P = loginPage.Password,
-                    Team = loginPage.TeamAccount,
-                    Host = loginPage.Domain,
-                    AllowRe = false
-                };
+                connInfo = ConnInfoOfLoginPage();
         }
+
+        private ConnInfo ConnInfoOfLoginPage() => new ConnInfo()
+        {
+            U = loginPage.Account,
+            P = loginPage.Password,
+            Team = loginPage.TeamAccount,
+            Host = loginPage.Domain,
+            AllowRe = false
+        };
 
         private void OneTimePage_OnLoginClick(object sender, EventArgs e)
         {
@@ -300,14 +306,7 @@ namespace Mivoto
 
         private void LoginPage_OnLoginClick(object sender, EventArgs e)
         {
-            connInfo = new ConnInfo()
-            {
-                U = loginPage.Account,
-                P = loginPage.Password,
-                Team = loginPage.TeamAccount,
-                Host = loginPage.Domain,
-                AllowRe = false
-            };
+            connInfo = ConnInfoOfLoginPage();
 
             client.Conn2Mivoto(connInfo);
             this.SetActivePage(loadingWithProgressPage);
