@@ -108,11 +108,11 @@ namespace Libms2.Utils
                 }
                 else
                 {
+                    // ContentType is a header, so it is set before GetRequestStream starts the
+                    // request.
+                    request.ContentType = "application/json";
                     using (var requestStream = request.GetRequestStream())
                     {
-                        // ContentType is set after GetRequestStream and before any byte is written
-                        // to the request.
-                        request.ContentType = "application/json";
                         // UTF-8 without a BOM, and leaveOpen is true so memoryStream can still be
                         // rewound and copied after the writer is disposed.
                         using (var streamWriter = new StreamWriter(memoryStream, new UTF8Encoding(false), 4000, true))
