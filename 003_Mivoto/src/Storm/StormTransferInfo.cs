@@ -9,17 +9,13 @@ namespace Mivoto.Storm {
         [JsonProperty("allinfo")]
         public AllInfo Summary { get; set; }
 
-        /// <summary>
-        /// All counters here are int, so a total or transferred size above int.MaxValue (about 2
-        /// GB) will not fit, unlike the long sizes in StormTransferItem.
-        /// </summary>
         public class AllInfo {
             /// <summary> 転送対象ファイル数 </summary>
             [JsonProperty("all_file_num")]
             public int AllFileNumber { get; set; }
             /// <summary> 転送対象サイズ </summary>
             [JsonProperty("all_size")]
-            public int AllSize { get; set; }
+            public long AllSize { get; set; }
             /// <summary> 経過時間（秒単位） </summary>
             [JsonProperty("elapsed_time")]
             public int ElapsedTime { get; set; }
@@ -37,7 +33,7 @@ namespace Mivoto.Storm {
            public int RemainTime { get; set; }
             /// <summary> 転送済みサイズ </summary>
             [JsonProperty("transfered_size")]
-            public int TransferedSize { get; set; }
+            public long TransferedSize { get; set; }
         }
     }
 }
