@@ -188,11 +188,11 @@ namespace Mivoto.Util.Resume {
 				// 中止ボタンで終わる条件ではない
 				return;
 			}
+			// CanceledPending goes in before the token fires, so the running task's own report of
+			// the cancellation, which makes it Done, is not overwritten.
+			CurrentMode = StormUploadStatusControl.Mode.CanceledPending; // proceeder がキャンセル表示を担う
 			canceller.Cancel();
 			this.Proceeder?.ProceederSource.Cancel();
-			// The running task sees the token and reports the cancellation itself; Done stays
-			// false until then.
-			CurrentMode = StormUploadStatusControl.Mode.CanceledPending; // proceeder がキャンセル表示を担う
 			UploadAllowed = false;
 		}
 
