@@ -200,10 +200,12 @@ namespace Mivoto.Util.Resume
             // Unlike Suspend, this is allowed from any unfinished mode, not only Running.
             if (Done) return;
             
+            // Cancelling goes in before the tokens fire, so the worker's report of the user's
+            // cancel, which makes the job Done, is not overwritten.
+            CurrentMode = StormUploadStatusControl.Mode.Cancelling;
             canceller.Cancel();
             this.Proceeder?.ProceederSource.Cancel();
 
-            CurrentMode = StormUploadStatusControl.Mode.Cancelling;
             this.UploadAllowed = false;
         }
         
