@@ -139,9 +139,10 @@ namespace Mivoto.Util.Resume
         public UpJob UpdateUI()
         {
             var sourceFile = this.Job.SourceFile;
-            // Reads the length from disk, so FileInfo.Length throws FileNotFoundException if the
-            // source file is gone.
-            UserIsUploadingThisFile(Path.GetFileName(sourceFile), new FileInfo(sourceFile).Length, sourceFile);
+            // Reads the length from disk; a source file gone since the job was saved gives no
+            // size, so the restore of the other jobs goes on.
+            var info = new FileInfo(sourceFile);
+            UserIsUploadingThisFile(Path.GetFileName(sourceFile), info.Exists ? info.Length : (long?)null, sourceFile);
 
             return this;
         }
