@@ -801,7 +801,9 @@ namespace Mivoto
 
         private void destinations_CellDoubleClick(object sender, DataGridViewCellEventArgs e)
         {
-            this.destinations_CellClick(sender, e);
+            // The first click of a double click has already removed the row of a Delete button.
+            if (e.ColumnIndex != gcDeleteButton.Index)
+                this.destinations_CellClick(sender, e);
         }
 
         private void newEmail_TextChanged(object sender, EventArgs e)

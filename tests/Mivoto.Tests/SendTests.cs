@@ -129,8 +129,14 @@ namespace Mivoto.Tests
                 {
                     using (var form = SendForm(client, files))
                     {
+                        AddAddress(form, "erin@example.net");
                         AddAddress(form, "carol@example.com");
                         AddAddress(form, "dave@example.org");
+                        // A double click on erin's Delete button, as the grid raises it: a click,
+                        // then the double click; only erin goes.
+                        var grid = Find<DataGridView>(form, "destinations");
+                        foreach (var raise in new[] { "OnCellClick", "OnCellDoubleClick" })
+                            typeof(DataGridView).GetMethod(raise, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { new DataGridViewCellEventArgs(grid.ColumnCount - 1, 0) });
                         Find<CheckBox>(form, "cbSetPassword").Checked = true;
                         password = Find<TextBox>(form, "tbPassword").Text;
                         Find<DateTimePicker>(form, "dtpLimit").Value = expiry;
