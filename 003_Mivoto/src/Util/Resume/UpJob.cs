@@ -139,9 +139,10 @@ namespace Mivoto.Util.Resume
         public UpJob UpdateUI()
         {
             var sourceFile = this.Job.SourceFile;
-            // Reads the length from disk, so FileInfo.Length throws FileNotFoundException if the
-            // source file is gone.
-            UserIsUploadingThisFile(Path.GetFileName(sourceFile), new FileInfo(sourceFile).Length, sourceFile);
+            // Reads the length from disk; a source file gone since the job was saved gives no
+            // size, so the restore of the other jobs goes on.
+            var info = new FileInfo(sourceFile);
+            UserIsUploadingThisFile(Path.GetFileName(sourceFile), info.Exists ? info.Length : (long?)null, sourceFile);
 
             return this;
         }
@@ -200,10 +201,12 @@ namespace Mivoto.Util.Resume
             // Unlike Suspend, this is allowed from any unfinished mode, not only Running.
             if (Done) return;
             
+            // Cancelling goes in before the tokens fire, so the worker's report of the user's
+            // cancel, which makes the job Done, is not overwritten.
+            CurrentMode = StormUploadStatusControl.Mode.Cancelling;
             canceller.Cancel();
             this.Proceeder?.ProceederSource.Cancel();
 
-            CurrentMode = StormUploadStatusControl.Mode.Cancelling;
             this.UploadAllowed = false;
         }
         
